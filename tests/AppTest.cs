@@ -44,15 +44,9 @@ namespace Tests
             }
         }
 
-        /// <summary>Steps frames until the condition holds (web requests take real time).</summary>
         protected static void Until(Func<bool> condition)
         {
-            for (var i = 0; i < 2000 && !condition(); i++)
-            {
-                Host.Step();
-                Thread.Sleep(1);
-            }
-            Xunit.Assert.True(condition(), "condition not reached");
+            AppTestFrames.Until(condition);
         }
 
         protected static void Frames(int count)
@@ -106,6 +100,43 @@ namespace Tests
                     }
                 }
             }
+        }
+    }
+}
+
+namespace Tests
+{
+    using System.Collections;
+    using System.Threading;
+
+    public static class AppTestFrames
+    {
+        /// <summary>Steps frames until the condition holds (web requests take real time).</summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 2000 && !condition(); i++)
+            {
+                Host.Step();
+                Thread.Sleep(1);
+            }
+            Xunit.Assert.True(condition(), "condition not reached");
+        }
+    }
+
+    /// <summary>Runs a request or download as a coroutine until it ends.</summary>
+    public sealed class Runner : MonoBehaviour
+    {
+        public static void Await(IEnumerator routine)
+        {
+            var done = false;
+            new GameObject("runner").AddComponent<Runner>().StartCoroutine(Wrap(routine, delegate { done = true; }));
+            AppTestFrames.Until(delegate { return done; });
+        }
+
+        private static IEnumerator Wrap(IEnumerator routine, Action onDone)
+        {
+            yield return routine;
+            onDone();
         }
     }
 }
