@@ -36,6 +36,7 @@ namespace Example
                 Debug.Writer = TextWriter.Null;
 
                 var root = Scene.Build();
+                Watch(root.GetComponent<MainViewModel>(), "application", "ApplicationState");
                 Watch(root.GetComponentInChildren<ToastViewModel>(), "toast", "Content");
 
                 for (var i = 0; i < frames && !stop; i++)

@@ -8,14 +8,16 @@ namespace Example
     /// Builds what the app's scene holds, as the engine would load it: every object under one root,
     /// the serialized references wired, then the root activated so Awake sees them.
     /// </summary>
-    public static class Scene
+    public static partial class Scene
     {
         public static GameObject Build()
         {
-            var root = new GameObject("App", typeof(RectTransform));
+            var root = new GameObject("App", typeof(RectTransform), typeof(MainViewModel));
             root.SetActive(false);
 
             Child(root, "Toast", typeof(ToastViewModel));
+            Accounts(root);
+            Recognition(root);
 
             root.SetActive(true);
             return root;

@@ -44,6 +44,14 @@ namespace Tests
             }
         }
 
+        /// <summary>Quits the app and starts it again on the same data folders and server.</summary>
+        protected static GameObject Restart()
+        {
+            Host.Reset();
+            ResetStatics();
+            return Example.Scene.Build();
+        }
+
         protected static void Until(Func<bool> condition)
         {
             AppTestFrames.Until(condition);
