@@ -1,3 +1,5 @@
+using System.Reflection;
+
 using Ixvalin.ComponentModel;
 
 using UnityEngine;
@@ -21,6 +23,19 @@ namespace Example
 
             root.SetActive(true);
             return root;
+        }
+
+        /// <summary>Sets a serialized field, as the editor's wiring does.</summary>
+        private static void Wire(object target, string field, object value)
+        {
+            var type = target.GetType();
+            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            while (info == null)
+            {
+                type = type.BaseType;
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            }
+            info.SetValue(target, value);
         }
 
         private static GameObject Child(GameObject parent, string name, params System.Type[] components)
