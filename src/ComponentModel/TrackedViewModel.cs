@@ -293,6 +293,17 @@ namespace Ixvalin.ComponentModel
         }
 
         /// <summary>
+        /// The handler of <see cref="E:CaptureScreen" />
+        /// </summary>
+        [EventCallback(ApplicationCommand.CaptureScreen)]
+        private void OnCaptureScreen()
+        {
+            var fileName = "Screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png";
+            Application.CaptureScreenshot(fileName);
+            EventDispatcher.QueueEvent(this, ApplicationEvent.SaveScreenshotOrRecordingComplete, Path.Combine(Application.persistentDataPath, fileName));
+        }
+
+        /// <summary>
         /// The handler of <see cref="E:RequestMatchesComplete" />
         /// </summary>
         /// <param name="searches">The image search result</param>

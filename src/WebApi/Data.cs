@@ -64,3 +64,18 @@ namespace Ixvalin.WebApi
         public PublicImageData image;
     }
 }
+
+namespace Ixvalin.WebApi
+{
+    /// <summary>
+    /// An image the signed-in user bookmarked.
+    /// </summary>
+    public class BookmarkData
+    {
+        public int buid;
+        public int iuid;
+        public string name;
+        public string thumb;
+        public DateTime created;
+    }
+}

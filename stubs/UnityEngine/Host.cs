@@ -99,6 +99,8 @@ namespace UnityEngine
             pending.Clear();
             Resources.cache.Clear();
             AndroidJavaObject.Calls.Clear();
+            Everyplay.Reset();
+            Vuforia.CameraDevice.Reset();
             _pauseSent = false;
             Time.time = 0;
             Time.frameCount = 0;
