@@ -1,7 +1,6 @@
 namespace Ixvalin.ComponentModel {
     using EventSystem;
     using UnityEngine;
-    using UIFramework;
 using System;
 using System.IO;
 
