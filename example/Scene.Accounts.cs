@@ -28,11 +28,12 @@ namespace Example
             Wire(signUp, "_back", back);
         }
 
-        /// <summary>A full-screen view object.</summary>
+        /// <summary>A full-screen view object, hidden until shown.</summary>
         private static GameObject Page(GameObject root, string name, System.Type view)
         {
             var page = Child(root, name, view);
             ((RectTransform)page.transform).sizeDelta = new Vector2(720, 1280);
+            page.GetComponent<CanvasGroup>().alpha = 0;
             return page;
         }
     }

@@ -53,6 +53,7 @@ namespace Tests
         {
             var popup = root.GetComponentInChildren<SignInPopup>();
             popup.Context.SigningIn = true;
+            Assert.Equal(1, popup.GetComponent<CanvasGroup>().alpha);
             Type("SignInPopup/Account", name);
             Type("SignInPopup/Password", pwd);
             popup.SendSignIn();
@@ -95,6 +96,8 @@ namespace Tests
             Assert.Equal("Successfully signed up", toast.Content);
 
             var page = root.GetComponentInChildren<SignUp>();
+            page.Show();
+            Assert.Equal(1, page.GetComponent<CanvasGroup>().alpha);
             page.OnEndDrag(new PointerEventData { pressPosition = new Vector2(100, 300), position = new Vector2(300, 300) });
             Until(delegate { return page.GetComponent<CanvasGroup>().alpha == 0; });
         }
