@@ -12,13 +12,15 @@ namespace Example
 {
     /// <summary>
     /// The host's part of a run: the replacement server on a free loopback port, the folders, the scene,
-    /// and the frames. Usage: Example [frames]
+    /// and the frames. Usage: Example [frames] [target-id@frame]: from that frame on the camera sees the
+    /// recognition target with that id, and the target is in view.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             var frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+            var target = args.Length > 1 ? args[1].Split('@') : new[] { string.Empty, "0" };
             var stop = false;
             Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
             {
@@ -30,6 +32,7 @@ namespace Example
             {
                 var data = Path.Combine(Path.GetTempPath(), "ixvalin-example");
                 Host.MapHost("api.arservice.example", server.Address);
+                Host.MapHost("files.arservice.example", server.Address);
                 Host.ResourcesFolder = FindResources();
                 Host.PersistentDataPath = Path.Combine(data, "persistent");
                 Host.TemporaryCachePath = Path.Combine(data, "cache");
@@ -38,14 +41,37 @@ namespace Example
                 var root = Scene.Build();
                 Watch(root.GetComponent<MainViewModel>(), "application", "ApplicationState");
                 Watch(root.GetComponentInChildren<ToastViewModel>(), "toast", "Content");
+                var reco = root.GetComponentInChildren<CloudRecoViewModel>();
+                Watch(reco, "camera", "VuforiaState");
+                Watch(reco, "content", "TargetState");
+                Watch(root.GetComponentInChildren<TrackedViewModel>(), "albums", "Searches");
+                Watch(root.GetComponentInChildren<PopupViewModel>(), "popup", "Popup");
 
                 for (var i = 0; i < frames && !stop; i++)
                 {
+                    if (target[0].Length > 0 && i >= int.Parse(target[1]))
+                    {
+                        Sees(root, target[0]);
+                    }
                     Host.Step();
                     Thread.Sleep((int)(Host.DeltaTime * 1000));
                 }
             }
             return 0;
+        }
+
+        /// <summary>The camera sees the target until it is recognised; the target is in view.</summary>
+        private static void Sees(GameObject root, string target)
+        {
+            var reco = root.GetComponentInChildren<Vuforia.CloudRecoBehaviour>();
+            if (reco.CloudRecoEnabled)
+            {
+                reco.Sees(target);
+            }
+            foreach (var image in UnityEngine.Object.FindObjectsOfType<Vuforia.ImageTargetBehaviour>())
+            {
+                image.SetTracked(true);
+            }
         }
 
         /// <summary>Prints a line each time the named property changes.</summary>
@@ -55,9 +81,21 @@ namespace Example
             {
                 if (e.PropertyName == property)
                 {
-                    Console.WriteLine("{0}: {1}", label, sender.GetType().GetProperty(property).GetValue(sender));
+                    Console.WriteLine("{0}: {1}", label, Text(sender.GetType().GetProperty(property).GetValue(sender)));
                 }
             };
+        }
+
+        /// <summary>A value as a user sees it: names of albums, a popup's message.</summary>
+        private static string Text(object value)
+        {
+            var searches = value as Ixvalin.WebApi.ImageSearchData[];
+            if (searches != null)
+            {
+                return string.Join(", ", Array.ConvertAll(searches, delegate(Ixvalin.WebApi.ImageSearchData s) { return s.album.name + " / " + s.image.name; }));
+            }
+            var popup = value as PopupContext;
+            return popup != null ? popup.Message : Convert.ToString(value);
         }
 
         /// <summary>src/Resources, found upwards from the program's folder.</summary>

@@ -32,6 +32,7 @@ namespace Tests
             Host.TemporaryCachePath = Path.Combine(Data, "cache");
             Server = ApiServer.Start();
             Host.MapHost("api.arservice.example", Server.Address);
+            Host.MapHost("files.arservice.example", Server.Address);
         }
 
         public void Dispose()

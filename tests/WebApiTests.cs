@@ -72,14 +72,14 @@ namespace Tests
         public void AlbumThumbDownloadsAndAFailedOneKeepsTheTexture()
         {
             var album = new GameObject("album").AddComponent<AlbumViewModel>();
-            var search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://api.arservice.example/files/album-1-320x240.png" } };
+            var search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://files.arservice.example/files/album-1-320x240.png" } };
             album.Search = search;
             Until(delegate { return album.ThumbTexture != null; });
             Assert.Equal(320, album.ThumbTexture.width);
             Assert.Equal(240, album.ThumbTexture.height);
 
             var thumb = album.ThumbTexture;
-            album.Search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://api.arservice.example/files/missing.wav" } };
+            album.Search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://files.arservice.example/files/missing.wav" } };
             System.Threading.Thread.Sleep(300);
             Frames(3);
             Assert.Same(thumb, album.ThumbTexture);
@@ -88,7 +88,7 @@ namespace Tests
         [Fact]
         public void CachedDownloadIsServedFromItsFile()
         {
-            var url = "https://api.arservice.example/files/night-640x480.png";
+            var url = "https://files.arservice.example/files/night-640x480.png";
             using (var www = new WWW(url, true))
             {
                 Runner.Await(www);

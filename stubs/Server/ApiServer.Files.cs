@@ -15,7 +15,7 @@ namespace ReplacementServer
 {
 	public sealed partial class ApiServer
 	{
-		private const string FilesPrefix = "https://api.arservice.example/files/";
+		private const string FilesPrefix = "https://files.arservice.example/files/";
 		private const string MissingFile = "missing.wav";
 		private const int MaxPngSide = 4096;
 

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 
-using FlexiFramework.Tween;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -148,6 +147,10 @@ namespace Ixvalin.ComponentModel.Observable
         [SerializeField]
         protected EasingCurve.EaseType hideEase = EasingCurve.EaseType.QuadIn;
 
+        private float _alphaTarget = -1;
+        private float _alphaSpeed;
+        private float _alphaDelay;
+
         public RectTransform RectTransform
         {
             get { return transform as RectTransform; }
@@ -170,40 +173,53 @@ namespace Ixvalin.ComponentModel.Observable
 
         protected virtual void OnShow(float duration, EasingCurve.EaseType easeType)
         {
-            var group = GetComponent<CanvasGroup>();
-            group.blocksRaycasts = true;
-            if (AlphaTransition == AlphaType.Fade)
-            {
-                FlexiTween.TweenAlphaTo(group, 1).SetDuration(duration).SetEase(easeType).StartWith(this);
-            }
-            else
-            {
-                group.alpha = 1;
-            }
+            GetComponent<CanvasGroup>().blocksRaycasts = true;
+            Fade(1, AlphaTransition == AlphaType.Fade ? duration : 0, 0);
         }
 
         protected virtual void OnHide(float duration, EasingCurve.EaseType easeType)
         {
-            var group = GetComponent<CanvasGroup>();
-            group.blocksRaycasts = false;
+            GetComponent<CanvasGroup>().blocksRaycasts = false;
             if (AlphaTransition == AlphaType.Fade)
             {
-                FlexiTween.TweenAlphaTo(group, 0).SetDuration(duration).SetEase(easeType).StartWith(this);
+                Fade(0, duration, 0);
             }
             else
             {
-                StartCoroutine(DropAlpha(group, duration));
+                Fade(0, 0, duration);
             }
         }
 
-        /// <summary>Holds the alpha until the hiding is over, then drops it at once.</summary>
-        private IEnumerator DropAlpha(CanvasGroup group, float delay)
+        /// <summary>
+        /// Moves the alpha to the target over the duration after the delay, frame by frame in Update, so
+        /// a subclass stopping its coroutines leaves it running.
+        /// </summary>
+        private void Fade(float target, float duration, float delay)
         {
-            for (var elapsed = 0f; elapsed < delay; elapsed += Time.deltaTime)
+            _alphaTarget = target;
+            _alphaSpeed = duration > 0 ? 1 / duration : float.PositiveInfinity;
+            _alphaDelay = delay;
+            Update();
+        }
+
+        private void Update()
+        {
+            if (_alphaTarget < 0)
             {
-                yield return null;
+                return;
             }
-            group.alpha = 0;
+            if (_alphaDelay > 0)
+            {
+                _alphaDelay -= Time.deltaTime;
+                return;
+            }
+            var group = GetComponent<CanvasGroup>();
+            var step = _alphaSpeed * Time.deltaTime;
+            group.alpha = Math.Abs(_alphaTarget - group.alpha) <= step ? _alphaTarget : group.alpha + Math.Sign(_alphaTarget - group.alpha) * step;
+            if (group.alpha == _alphaTarget)
+            {
+                _alphaTarget = -1;
+            }
         }
     } // UIView
 

@@ -36,6 +36,10 @@ namespace Ixvalin.ComponentModel.View
                     ResourceRequest request = Resources.LoadAsync<GameObject> ("Views/" + _style);
                     yield return request;
 
+                    // Loading may have ended while the indicator was loading.
+                    if (Context.TargetState != TargetState.Loading)
+                        yield break;
+
                     if (request.asset is GameObject)
                     {
                         _loading = Instantiate(request.asset as GameObject);
