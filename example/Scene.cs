@@ -20,6 +20,8 @@ namespace Example
             Child(root, "Toast", typeof(ToastViewModel));
             Accounts(root);
             Recognition(root);
+            Bookmarks(root);
+            Comments(root);
 
             root.SetActive(true);
             return root;

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Example
+{
+    public static partial class Scene
+    {
+        private static void Bookmarks(GameObject root)
+        { }
+    }
+}
