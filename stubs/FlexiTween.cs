@@ -13,6 +13,25 @@ namespace FlexiFramework.Tween.EasingCurve
         QuadOut,
         QuadInOut,
     }
+
+    public static class Easing
+    {
+        /// <summary>The eased progress for a linear progress t in [0, 1].</summary>
+        public static float Evaluate(EaseType ease, float t)
+        {
+            switch (ease)
+            {
+                case EaseType.QuadIn:
+                    return t * t;
+                case EaseType.QuadOut:
+                    return t * (2 - t);
+                case EaseType.QuadInOut:
+                    return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
+                default:
+                    return t;
+            }
+        }
+    }
 }
 
 namespace FlexiFramework.Tween
@@ -64,21 +83,6 @@ namespace FlexiFramework.Tween
             return rect != null ? rect.sizeDelta : new Vector2(0, 0);
         }
 
-        private static float Ease(EaseType ease, float t)
-        {
-            switch (ease)
-            {
-                case EaseType.QuadIn:
-                    return t * t;
-                case EaseType.QuadOut:
-                    return t * (2 - t);
-                case EaseType.QuadInOut:
-                    return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
-                default:
-                    return t;
-            }
-        }
-
         public abstract class Tweenable
         {
             protected float duration;
@@ -117,7 +121,7 @@ namespace FlexiFramework.Tween
 
             internal virtual void Sample(float elapsed)
             {
-                Apply(duration <= 0 ? 1 : Ease(ease, Mathf.Clamp01(elapsed / duration)));
+                Apply(duration <= 0 ? 1 : Easing.Evaluate(ease, Mathf.Clamp01(elapsed / duration)));
             }
 
             protected abstract void Apply(float t);

@@ -19,7 +19,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class RecognitionTests : AppTest
+    /// <summary>A started app whose camera a test points at targets.</summary>
+    public abstract class TargetTest : AppTest
     {
         protected GameObject root;
         protected List<string> log;
@@ -49,7 +50,10 @@ namespace Tests
         {
             return root.transform.Find("TargetTracked/" + path).GetComponent<T>();
         }
+    }
 
+    public class RecognitionTests : TargetTest
+    {
         [Fact]
         public void RecognisedTargetShowsItsAlbums()
         {
@@ -70,6 +74,22 @@ namespace Tests
             Assert.Equal("City Walk", Part<Text>("Header/Title").text);
             Until(delegate { return Part<RawImage>("Header/ThumbMenu/Thumb").texture; });
             Until(delegate { return root.GetComponentInChildren<TargetTracked>().GetComponent<CanvasGroup>().alpha == 1; });
+        }
+
+        [Fact]
+        public void IndicatorSitsOnTheTargetWhileContentLoads()
+        {
+            var stalled = new TcpListener(IPAddress.Loopback, 0);
+            stalled.Start();
+            Host.MapHost("files.arservice.example", "127.0.0.1:" + ((IPEndPoint)stalled.LocalEndpoint).Port);
+            Start();
+            Recognise("target-statue");
+            Until(delegate { return reco.CurrentTrackable.GetComponentInChildren<SceneViewModel>(); });
+            Assert.Equal(TargetState.Loading, reco.TargetState);
+
+            stalled.Stop();
+            Until(delegate { return reco.TargetState == TargetState.Error; });
+            Until(delegate { return !reco.CurrentTrackable.GetComponentInChildren<SceneViewModel>(); });
         }
 
         [Fact]

@@ -1,7 +1,10 @@
 using System.Collections;
 
 using Ixvalin.ComponentModel.EventSystem;
+using Ixvalin.Networking.Policy;
 using Ixvalin.WebApi;
+
+using Newtonsoft.Json.Linq;
 
 using UnityEngine;
 
@@ -27,6 +30,11 @@ namespace Ixvalin.ComponentModel
 
         private bool _initialized;
         private GameObject _currentTrackable;
+
+        /// <summary>
+        /// The content loaded on the current target
+        /// </summary>
+        private GameObject _content;
 
         /// <summary>
         /// Gets a value indicating whether the recognition service is ready
@@ -121,6 +129,9 @@ namespace Ixvalin.ComponentModel
             }
         }
 
+        /// <summary>
+        /// Loads the selected image's content on the target, in place of the content there.
+        /// </summary>
         [EventCallback(ApplicationEvent.SearchResultSelected)]
         [EventCallback(ApplicationCommand.SwitchSearchResult)]
         private IEnumerator OnSearchResultSelected(ImageSearchData search)
@@ -130,10 +141,110 @@ namespace Ixvalin.ComponentModel
                 yield break;
             }
 
+            if (_content)
+            {
+                Destroy(_content);
+            }
+
+            _content = null;
             TargetState = TargetState.Loading;
             EventDispatcher.QueueEvent(this, ApplicationEvent.CurrentImageChanged, search.image);
-            yield return null;
+            yield return LoadContent(JObject.Parse(search.image.json));
+
+            if (!_content || !CurrentTrackable)
+            {
+                TargetState = TargetState.Error;
+                RaiseError(ApplicationError.DownloadScenesFailed);
+                yield break;
+            }
+
+            _content.transform.SetParent(CurrentTrackable.transform, false);
             TargetState = TargetState.Loaded;
+        }
+
+        /// <summary>
+        /// Builds the content the json names: a video, an audio clip or a Unity scene (an asset bundle);
+        /// leaves _content empty when a download fails.
+        /// </summary>
+        private IEnumerator LoadContent(JObject json)
+        {
+            switch ((string)json["type"])
+            {
+                case "video":
+                    var video = Instantiate(Resources.Load<GameObject>("Views/Video"));
+                    var player = video.GetComponent<VideoPlayerViewModel>();
+                    player.Load((string)json["url"], (bool)json["autoplay"], (bool)json["loop"]);
+                    if (json["key"] != null)
+                    {
+                        var key = json["key"].ToObject<float[]>();
+                        player.SetSubstraction(new Color(key[0], key[1], key[2], key[3]), (float)json["threshold"], (float)json["slope"]);
+                    }
+
+                    // Loaded once the video's first frame is there.
+                    while (!player.Texture)
+                    {
+                        yield return null;
+                    }
+
+                    _content = video;
+                    break;
+                case "audio":
+                    AudioClip clip;
+                    using (var www = new WWW((string)json["clip"], true))
+                    {
+                        yield return www;
+                        clip = www.audioClip;
+                    }
+
+                    Texture2D background = null;
+                    if (json["background"] != null)
+                    {
+                        using (var www = new WWW((string)json["background"], true))
+                        {
+                            yield return www;
+                            background = www.texture;
+                        }
+                    }
+
+                    if (clip == null || (json["background"] != null && background == null))
+                    {
+                        yield break;
+                    }
+
+                    var audio = Instantiate(Resources.Load<GameObject>("Views/Audio"));
+                    var audioPlayer = audio.GetComponent<AudioPlayerViewModel>();
+                    audioPlayer.Load(clip, (bool)json["autoplay"], (bool)json["loop"]);
+                    audioPlayer.Background = background;
+                    audioPlayer.Foreground = (string)json["foreground"];
+                    audioPlayer.BackgroundColor = ToColor(json["backgroundColor"]);
+                    audioPlayer.ForegroundColor = ToColor(json["foregroundColor"]);
+                    audioPlayer.FontSize = json["fontSize"] != null ? (int)json["fontSize"] : 0;
+                    _content = audio;
+                    break;
+                case "unity":
+                    using (var www = new WWW((string)json["bundle"], true))
+                    {
+                        yield return www;
+                        var bundle = www.error == null ? AssetBundle.LoadFromMemory(www.bytes) : null;
+                        if (bundle != null)
+                        {
+                            _content = Instantiate(bundle.LoadAllAssets<GameObject>()[0]);
+                            bundle.Unload(false);
+                        }
+                    }
+                    break;
+            }
+        }
+
+        private static Color ToColor(JToken value)
+        {
+            if (value == null)
+            {
+                return new Color(1, 1, 1, 1);
+            }
+
+            var rgba = value.ToObject<float[]>();
+            return new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
         }
 
         [EventCallback(ApplicationCommand.PauseCamera)]

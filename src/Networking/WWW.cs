@@ -48,6 +48,30 @@ namespace Ixvalin.Networking.Policy
             }
         }
 
+        /// <summary>The downloaded WAV file as a clip, or null when it is none.</summary>
+        public AudioClip audioClip
+        {
+            get
+            {
+                if (_bytes == null || _bytes.Length < 44 || Encoding.ASCII.GetString(_bytes, 8, 4) != "WAVE")
+                {
+                    return null;
+                }
+                var channels = BitConverter.ToInt16(_bytes, 22);
+                var frequency = BitConverter.ToInt32(_bytes, 24);
+                var bits = BitConverter.ToInt16(_bytes, 34);
+                for (var chunk = 12; chunk + 8 <= _bytes.Length; chunk += 8 + BitConverter.ToInt32(_bytes, chunk + 4))
+                {
+                    if (Encoding.ASCII.GetString(_bytes, chunk, 4) == "data")
+                    {
+                        var samples = BitConverter.ToInt32(_bytes, chunk + 4) / (channels * bits / 8);
+                        return AudioClip.Create(Path.GetFileName(_url), samples, channels, frequency, false);
+                    }
+                }
+                return null;
+            }
+        }
+
         public object Current
         {
             get { return _operation; }

@@ -43,6 +43,7 @@ namespace ReplacementServer
 		private readonly object sync = new object();
 		private readonly HttpListener listener;
 		private readonly int port;
+		private readonly string seedText;
 		private readonly Thread thread;
 		private bool disposed;
 
@@ -104,6 +105,7 @@ namespace ReplacementServer
 		{
 			this.listener = listener;
 			this.port = port;
+			seedText = seed.ToString(Formatting.None);
 			users = Table(seed, "users");
 			albums = Table(seed, "albums");
 			images = Table(seed, "images");
@@ -119,7 +121,6 @@ namespace ReplacementServer
 			}
 			nextUuid = users.Select(delegate(JObject u) { return (int)u["uuid"]; }).DefaultIfEmpty(0).Max() + 1;
 			nextBuid = bookmarks.Select(delegate(JObject b) { return (int)b["buid"]; }).DefaultIfEmpty(0).Max() + 1;
-			CollectSeedFiles();
 
 			thread = new Thread(Loop);
 			thread.IsBackground = true;

@@ -319,7 +319,39 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; internal set; }
+        public float length { get; private set; }
+
+        /// <summary>Keeps only the clip's length; the stand-in plays no sound.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+        }
+    }
+
+    /// <summary>A bundle of assets; the stand-in's bundle file is one prefab in its text format.</summary>
+    public class AssetBundle : Object
+    {
+        private GameObject _asset;
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            try
+            {
+                return new AssetBundle { _asset = Prefab.Read(System.Text.Encoding.UTF8.GetString(binary)) };
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+                return null;
+            }
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object
+        {
+            return new[] { (T)(Object)_asset };
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        { }
     }
 
     /// <summary>Plays nothing: keeps the play state and advances time while playing.</summary>

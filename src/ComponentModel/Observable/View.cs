@@ -119,7 +119,7 @@ namespace Ixvalin.ComponentModel.Observable
 
         protected virtual void OnDestroy()
         {
-            Context.PropertyChanged -= _handler;
+            _context.PropertyChanged -= _handler;
         }
     } // View
 
@@ -241,7 +241,7 @@ namespace Ixvalin.ComponentModel.Observable
 
         protected virtual void OnDestroy()
         {
-            Context.PropertyChanged -= _handler;
+            _context.PropertyChanged -= _handler;
         }
     } // UIView
 
