@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -21,17 +20,10 @@ namespace ReplacementServer
 	/// </summary>
 	public sealed partial class ApiServer : IDisposable
 	{
-		private sealed class TokenInfo
-		{
-			public int Uuid;
-			public DateTime Expiration;
-		}
-
 		/// <summary>An error answer: status 400 or 403 with body { "error": Code, "info": Message }.</summary>
 		private sealed class ApiError : Exception
 		{
-			public readonly int Status;
-			public readonly int Code;
+			public readonly int Status, Code;
 
 			public ApiError(int status, int code, string info) : base(info)
 			{
@@ -40,239 +32,133 @@ namespace ReplacementServer
 			}
 		}
 
-		private readonly object sync = new object();
-		private readonly HttpListener listener;
-		private readonly int port;
+		private const string Invalid = "Invalid parameters";
+		// The fields anyone sees first, then those only the owner sees.
+		private static readonly string[] AlbumKeys = { "auid", "name", "uuid", "created", "thumb", "public", "usage", "draft" };
+		private static readonly string[] ImageKeys = { "iuid", "name", "json", "src", "vuid", "auid", "usage", "allowance", "marked", "published" };
+		private static readonly string[] CommentKeys = { "content", "date" };
+		private readonly HttpListener listener = new HttpListener();
 		private readonly string seedText;
-		private readonly Thread thread;
-		private bool disposed;
+		private readonly JArray users, albums, images, comments, bookmarks;
+		private readonly Dictionary<string, Tuple<int, DateTime>> tokens = new Dictionary<string, Tuple<int, DateTime>>();
+		private int nextUuid, nextBuid;
 
-		private readonly List<JObject> users;
-		private readonly List<JObject> albums;
-		private readonly List<JObject> images;
-		private readonly List<JObject> comments;
-		private readonly List<JObject> bookmarks;
-		private readonly List<JObject> analytics = new List<JObject>();
-		private readonly Dictionary<string, TokenInfo> tokens = new Dictionary<string, TokenInfo>();
-		private int nextUuid;
-		private int nextBuid;
-
-		public int Port
-		{
-			get { return port; }
-		}
+		public int Port { get; }
 
 		public string Address
 		{
-			get { return "127.0.0.1:" + port; }
+			get { return "127.0.0.1:" + Port; }
 		}
 
 		/// <summary>Each accepted analytics body, in arrival order.</summary>
-		public List<JObject> Analytics
-		{
-			get { return analytics; }
-		}
+		public List<JObject> Analytics { get; } = new List<JObject>();
 
 		public static ApiServer Start()
 		{
-			JObject seed = (JObject)ParseJson(LoadSeedText());
-			Exception last = null;
-			for (int attempt = 0; attempt < 5; attempt++)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-
-				HttpListener listener = new HttpListener();
-				listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-				try
-				{
-					listener.Start();
-				}
-				catch (Exception e)
-				{
-					last = e;
-					listener.Close();
-					continue;
-				}
-				return new ApiServer(listener, port, seed);
-			}
-			throw new InvalidOperationException("The replacement server could not listen on a loopback port", last);
+			return new ApiServer();
 		}
 
-		private ApiServer(HttpListener listener, int port, JObject seed)
+		private ApiServer()
 		{
-			this.listener = listener;
-			this.port = port;
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			JObject seed = Parse(new StreamReader(typeof(ApiServer).Assembly.GetManifestResourceStream("ReplacementServer.seed.json")).ReadToEnd());
 			seedText = seed.ToString(Formatting.None);
-			users = Table(seed, "users");
-			albums = Table(seed, "albums");
-			images = Table(seed, "images");
-			comments = Table(seed, "comments");
-			bookmarks = Table(seed, "bookmarks");
-			foreach (JObject image in images)
+			users = (JArray)seed["users"];
+			albums = (JArray)seed["albums"];
+			images = (JArray)seed["images"];
+			comments = (JArray)seed["comments"];
+			bookmarks = (JArray)seed["bookmarks"];
+			// The seed may hold an image's json as an object; the API answers it as a string.
+			foreach (JToken image in images.Where(delegate(JToken i) { return i["json"] != null && i["json"].Type != JTokenType.String; }))
 			{
-				// The seed may hold the image's json as an object; the API answers it as a string.
-				if (image["json"] != null && image["json"].Type != JTokenType.String)
-				{
-					image["json"] = image["json"].ToString(Formatting.None);
-				}
+				image["json"] = image["json"].ToString(Formatting.None);
 			}
-			nextUuid = users.Select(delegate(JObject u) { return (int)u["uuid"]; }).DefaultIfEmpty(0).Max() + 1;
-			nextBuid = bookmarks.Select(delegate(JObject b) { return (int)b["buid"]; }).DefaultIfEmpty(0).Max() + 1;
-
-			thread = new Thread(Loop);
-			thread.IsBackground = true;
-			thread.Name = "ReplacementServer";
-			thread.Start();
+			nextUuid = users.Select(delegate(JToken u) { return (int)u["uuid"]; }).DefaultIfEmpty(0).Max() + 1;
+			nextBuid = bookmarks.Select(delegate(JToken b) { return (int)b["buid"]; }).DefaultIfEmpty(0).Max() + 1;
+			listener.Prefixes.Add("http://" + Address + "/");
+			listener.Start();
+			new Thread(Loop) { IsBackground = true }.Start();
 		}
 
 		public void Dispose()
 		{
-			if (disposed)
-			{
-				return;
-			}
-			disposed = true;
-			try
-			{
-				listener.Stop();
-				listener.Close();
-			}
-			catch (ObjectDisposedException)
-			{
-			}
-			thread.Join(2000);
+			listener.Close();
 		}
 
 		/// <summary>Adds a token for the user; pass a past expiration to get an expired token.</summary>
 		public string IssueToken(int uuid, DateTime expiration)
 		{
-			lock (sync)
+			lock (tokens)
 			{
-				byte[] bytes = new byte[16];
-				RandomNumberGenerator.Fill(bytes);
-				string token = Convert.ToHexString(bytes).ToLowerInvariant();
-				TokenInfo info = new TokenInfo();
-				info.Uuid = uuid;
-				info.Expiration = expiration.Kind == DateTimeKind.Local ? expiration.ToUniversalTime() : expiration;
-				tokens[token] = info;
-				return token;
-			}
-		}
-
-		// ---- plumbing ----
-
-		private static string LoadSeedText()
-		{
-			Stream stream = typeof(ApiServer).Assembly.GetManifestResourceStream("ReplacementServer.seed.json");
-			if (stream == null)
-			{
-				throw new InvalidOperationException("Embedded resource ReplacementServer.seed.json is missing");
-			}
-			using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
-			{
-				return reader.ReadToEnd();
-			}
-		}
-
-		private static List<JObject> Table(JObject seed, string name)
-		{
-			JArray array = seed[name] as JArray;
-			return array == null ? new List<JObject>() : array.Children<JObject>().ToList();
-		}
-
-		/// <summary>Strict parse that keeps date-like strings as strings.</summary>
-		private static JToken ParseJson(string text)
-		{
-			using (JsonTextReader reader = new JsonTextReader(new StringReader(text)))
-			{
-				reader.DateParseHandling = DateParseHandling.None;
-				JToken token = JToken.ReadFrom(reader);
-				while (reader.Read())
-				{
-					// Content after the value makes the reader throw.
-				}
+				string token = Guid.NewGuid().ToString("N");
+				tokens[token] = Tuple.Create(uuid, expiration.Kind == DateTimeKind.Local ? expiration.ToUniversalTime() : expiration);
 				return token;
 			}
 		}
 
 		private void Loop()
 		{
-			while (true)
+			while (listener.IsListening)
 			{
-				HttpListenerContext context;
 				try
 				{
-					context = listener.GetContext();
+					ThreadPool.QueueUserWorkItem(Serve, listener.GetContext(), false);
 				}
 				catch (Exception)
 				{
-					if (disposed || !listener.IsListening)
-					{
-						return;
-					}
-					continue;
 				}
-				ThreadPool.QueueUserWorkItem(Serve, context);
 			}
 		}
 
-		private void Serve(object state)
+		private void Serve(HttpListenerContext context)
 		{
-			HttpListenerContext context = (HttpListenerContext)state;
-			HttpListenerResponse response = context.Response;
+			HttpListenerRequest request = context.Request;
+			int status = 404;
+			string text = "Not found";
 			try
 			{
-				try
+				// Routes on the escaped segments (no served name has escapes) with the argument's one as "*".
+				string[] p = request.Url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
+				int a = p.Length > 0 && p[0] == "artools" ? 2 : 1;
+				string arg = p.Length > a ? Uri.UnescapeDataString(p[a]) : null;
+				if (arg != null && p[0] != "users")
 				{
-					HttpListenerRequest request = context.Request;
-					string[] parts = request.Url.AbsolutePath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-					for (int i = 0; i < parts.Length; i++)
-					{
-						parts[i] = Uri.UnescapeDataString(parts[i]);
-					}
-					string method = request.HttpMethod.ToUpperInvariant();
-					if (parts.Length == 2 && parts[0] == "files" && method == "GET")
-					{
-						ServeFile(response, parts[1]);
-						return;
-					}
-					string body = "";
-					if (request.HasEntityBody)
-					{
-						Encoding encoding = request.ContentEncoding != null ? request.ContentEncoding : Encoding.UTF8;
-						using (StreamReader reader = new StreamReader(request.InputStream, encoding))
-						{
-							body = reader.ReadToEnd();
-						}
-					}
-					JToken answer;
-					lock (sync)
-					{
-						answer = Route(method, parts, request.QueryString["token"], body);
-					}
-					if (answer == null)
-					{
-						Write(response, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
-					}
-					else
-					{
-						WriteJson(response, 200, answer);
-					}
+					p[a] = "*";
 				}
-				catch (ApiError e)
+				string route = request.HttpMethod.ToUpperInvariant() + " " + string.Join("/", p);
+				if (route == "GET files/*")
 				{
-					JObject error = new JObject();
-					error["error"] = e.Code;
-					error["info"] = e.Message;
-					WriteJson(response, e.Status, error);
+					ServeFile(context.Response, arg);
+					return;
 				}
-				catch (Exception e)
+				JObject body = Parse(new StreamReader(request.InputStream, request.ContentEncoding).ReadToEnd());
+				JToken answer;
+				lock (tokens)
 				{
-					Write(response, 500, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(e.ToString()));
+					answer = Route(route, arg, request.QueryString["token"], body);
 				}
+				if (answer != null)
+				{
+					status = 200;
+					text = answer.ToString(Formatting.None);
+				}
+			}
+			catch (ApiError e)
+			{
+				status = e.Status;
+				text = JsonConvert.SerializeObject(new { error = e.Code, info = e.Message });
+			}
+			catch (Exception e)
+			{
+				status = 500;
+				text = e.ToString();
+			}
+			try
+			{
+				Write(context.Response, status, status < 404 ? "application/json" : "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(text));
 			}
 			catch (Exception)
 			{
@@ -280,464 +166,169 @@ namespace ReplacementServer
 			}
 		}
 
-		private static void WriteJson(HttpListenerResponse response, int status, JToken json)
-		{
-			Write(response, status, "application/json", Encoding.UTF8.GetBytes(json.ToString(Formatting.None)));
-		}
-
 		private static void Write(HttpListenerResponse response, int status, string contentType, byte[] data)
 		{
 			response.StatusCode = status;
 			response.ContentType = contentType;
-			response.ContentLength64 = data.Length;
-			response.OutputStream.Write(data, 0, data.Length);
-			response.Close();
+			response.Close(data, true);
 		}
 
-		private JToken Route(string method, string[] p, string token, string body)
+		/// <summary>The answer, or null when the route is not served.</summary>
+		private JToken Route(string route, string arg, string token, JObject o)
 		{
-			int n = p.Length;
-			string head = n > 0 ? p[0] : "";
-			bool get = method == "GET";
-			bool post = method == "POST";
-			if (head == "artools" && n >= 3)
+			int uuid, id = int.TryParse(arg, NumberStyles.None, CultureInfo.InvariantCulture, out id) ? id : -1;
+			JToken album, image = Find(images, "iuid", id);
+			string name = Str(o, "name"), email = Str(o, "email"), pwd = Str(o, "pwd");
+			JToken user = users.FirstOrDefault(delegate(JToken u) { return (string)u["name"] == name; });
+			switch (route)
 			{
-				if (p[1] == "albums" && n == 3 && get)
-				{
-					return GetAlbum(p[2], token);
-				}
-				if (p[1] == "images" && n == 3 && get)
-				{
-					return GetImage(p[2], token);
-				}
-				if (p[1] == "images" && n == 4 && p[3] == "comments")
-				{
-					if (get)
+				case "GET artools/albums/*":
+					album = Find(albums, "auid", id);
+					Check(album != null, 230, "Album not found");
+					uuid = User(token, 231, true);
+					return Pick(album, AlbumKeys.Take(uuid >= 0 && (int)album["uuid"] == uuid ? 8 : 6));
+				case "GET artools/images/*":
+					Check(image != null, 202, "Image not found");
+					uuid = User(token, 201, true);
+					album = Find(albums, "auid", (int)image["auid"]);
+					return Pick(image, ImageKeys.Take(uuid >= 0 && album != null && (int)album["uuid"] == uuid ? 10 : 6));
+				case "GET artools/images/*/comments":
+					Check(image != null, 106, "Image not found");
+					return new JArray(comments.Where(delegate(JToken c) { return (int)c["iuid"] == id; })
+						.OrderBy(delegate(JToken c) { return DateTimeOffset.Parse((string)c["date"], CultureInfo.InvariantCulture); })
+						.Select(delegate(JToken c) { return Pick(c, CommentKeys); }));
+				case "POST artools/images/*/comments":
+					uuid = User(token, 105, false);
+					string content = Str(o, "content");
+					Check(!string.IsNullOrWhiteSpace(content), 100, Invalid);
+					Check(image != null, 106, "Image not found");
+					comments.Add(JObject.FromObject(new { iuid = id, content, date = Iso(DateTime.UtcNow), uuid }));
+					return Pick(comments.Last, CommentKeys);
+				case "GET artools/matches/*":
+					JArray matches = new JArray();
+					foreach (JToken match in images.OrderBy(delegate(JToken i) { return (int)i["iuid"]; }))
 					{
-						return GetComments(p[2]);
+						album = Find(albums, "auid", (int)match["auid"]);
+						if ((string)match["vuid"] == arg && album != null)
+						{
+							matches.Add(JObject.FromObject(new { album = Pick(album, AlbumKeys.Take(6)), image = Pick(match, ImageKeys.Take(6)) }));
+						}
 					}
-					if (post)
+					Check(matches.Count > 0, 106, "No image matches this target");
+					return matches;
+				case "POST analytics":
+					JToken device = Get(o, "device", JTokenType.Object), sharings = Get(o, "sharings", JTokenType.Array);
+					Check(Str(device, "uuid") != null && Str(device, "model") != null && sharings != null && sharings.All(delegate(JToken s)
 					{
-						return PostComment(p[2], token, body);
-					}
-				}
-				if (p[1] == "matches" && n == 3 && get)
-				{
-					return GetMatches(p[2]);
-				}
-			}
-			else if (head == "analytics" && n == 1 && post)
-			{
-				return PostAnalytics(body);
-			}
-			else if (head == "users" && n == 2 && post)
-			{
-				if (p[1] == "signin")
-				{
-					return SignIn(body);
-				}
-				if (p[1] == "signup")
-				{
-					return SignUp(body);
-				}
-				if (p[1] == "reset")
-				{
-					return Reset(body);
-				}
-			}
-			else if (head == "bookmarks")
-			{
-				if (n == 1 && get)
-				{
-					return GetBookmarks(token);
-				}
-				if (n == 1 && post)
-				{
-					return PostBookmark(token, body);
-				}
-				if (n == 2 && method == "DELETE")
-				{
-					return DeleteBookmark(token, p[1]);
-				}
+						return Get(s, "iuid", JTokenType.Integer) != null && Get(s, "platform", JTokenType.Integer) != null
+							&& Get(s, "content_type", JTokenType.Integer) != null && Str(s, "shared_at") != null;
+					}), 100, "Invalid analytics");
+					Analytics.Add(o);
+					return new JObject();
+				case "POST users/signin":
+					Check(!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(pwd), 100, Invalid);
+					Check(user != null, 102, "User not found");
+					Check((string)user["password"] == pwd, 101, "Wrong username or password");
+					DateTime expiration = DateTime.UtcNow.AddDays(30);
+					return JObject.FromObject(new
+					{
+						token = IssueToken((int)user["uuid"], expiration), uuid = user["uuid"], name, email = user["email"], expiration = Iso(expiration)
+					});
+				case "POST users/signup":
+					Check(!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(pwd) && email != null && email.IndexOf('@') > 0, 100, Invalid);
+					Check(user == null, 103, "Username already taken");
+					users.Add(JObject.FromObject(new { uuid = nextUuid++, name, email, password = pwd }));
+					return Pick(users.Last, new[] { "uuid", "name", "email" });
+				case "POST users/reset":
+					Check(!string.IsNullOrEmpty(email), 100, Invalid);
+					Check(users.Any(delegate(JToken u) { return string.Equals((string)u["email"], email, StringComparison.OrdinalIgnoreCase); }), 104, "E-mail address not found");
+					return new JObject();
+				case "GET bookmarks":
+					uuid = User(token, 105, false);
+					return new JArray(bookmarks.Where(delegate(JToken b) { return (int)b["uuid"] == uuid; })
+						.OrderBy(delegate(JToken b) { return (int)b["buid"]; }).Select(BookmarkShape));
+				case "POST bookmarks":
+					uuid = User(token, 105, false);
+					JToken iuid = Get(o, "iuid", JTokenType.Integer);
+					Check(iuid != null, 100, Invalid);
+					id = (int)iuid;
+					Check(Find(images, "iuid", id) != null, 106, "Image not found");
+					Check(!bookmarks.Any(delegate(JToken b) { return (int)b["uuid"] == uuid && (int)b["iuid"] == id; }), 107, "Already bookmarked");
+					bookmarks.Add(JObject.FromObject(new { buid = nextBuid++, uuid, iuid = id, created = Iso(DateTime.UtcNow) }));
+					return BookmarkShape(bookmarks.Last);
+				case "DELETE bookmarks/*":
+					uuid = User(token, 105, false);
+					Check(bookmarks.Remove(Find(bookmarks.Where(delegate(JToken b) { return (int)b["uuid"] == uuid; }), "buid", id)), 106, "Bookmark not found");
+					return new JObject();
 			}
 			return null;
 		}
 
-		// ---- helpers ----
-
-		private static ApiError Invalid()
+		private JObject BookmarkShape(JToken b)
 		{
-			return new ApiError(400, 100, "Invalid parameters");
+			JToken image = Find(images, "iuid", (int)b["iuid"]);
+			JToken name = image == null ? "" : image["name"], thumb = image == null ? "" : image["src"];
+			return JObject.FromObject(new { buid = b["buid"], iuid = b["iuid"], name, thumb, created = b["created"] });
 		}
 
-		private static JObject BodyObject(string body)
+		/// <summary>The token's user; -1 when optional and not given; 403 with the code when unknown or expired.</summary>
+		private int User(string token, int code, bool optional)
 		{
-			JObject result;
+			Tuple<int, DateTime> info = null;
+			if (optional && string.IsNullOrEmpty(token))
+			{
+				return -1;
+			}
+			Check(token != null && tokens.TryGetValue(token, out info) && info.Item2 > DateTime.UtcNow && info.Item1 >= 0, code, "Token expired", 403);
+			return info.Item1;
+		}
+
+		/// <summary>The JSON object in the text, date-like strings kept as strings; null when there is no valid one.</summary>
+		private static JObject Parse(string text)
+		{
 			try
 			{
-				result = ParseJson(body) as JObject;
+				return JsonConvert.DeserializeObject<JToken>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) as JObject;
 			}
 			catch (JsonException)
-			{
-				result = null;
-			}
-			if (result == null)
-			{
-				throw Invalid();
-			}
-			return result;
-		}
-
-		private static bool Is(JToken token, JTokenType type)
-		{
-			return token != null && token.Type == type;
-		}
-
-		private static string Str(JObject o, string key)
-		{
-			JToken token = o[key];
-			return Is(token, JTokenType.String) ? (string)token : null;
-		}
-
-		private static JObject Find(List<JObject> table, string key, int id)
-		{
-			foreach (JObject row in table)
-			{
-				if ((int)row[key] == id)
-				{
-					return row;
-				}
-			}
-			return null;
-		}
-
-		private static JObject Find(List<JObject> table, string key, string idText)
-		{
-			int id;
-			if (!int.TryParse(idText, NumberStyles.None, CultureInfo.InvariantCulture, out id))
 			{
 				return null;
 			}
-			return Find(table, key, id);
 		}
 
-		private static JObject Pick(JObject source, params string[] keys)
+		/// <summary>The object's value at the key when it has the type, else null.</summary>
+		private static JToken Get(JToken o, string key, JTokenType type)
 		{
-			JObject result = new JObject();
-			foreach (string key in keys)
-			{
-				result[key] = source[key] == null ? JValue.CreateNull() : source[key].DeepClone();
-			}
-			return result;
+			JToken value = o is JObject ? o[key] : null;
+			return value != null && value.Type == type ? value : null;
 		}
 
-		private static string Now()
+		private static string Str(JToken o, string key)
 		{
-			return DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
+			return (string)Get(o, key, JTokenType.String);
 		}
 
-		/// <summary>The token's user, or -1 when the token is unknown or expired.</summary>
-		private int TokenUser(string token)
+		private static void Check(bool condition, int code, string info, int status = 400)
 		{
-			TokenInfo info;
-			if (string.IsNullOrEmpty(token) || !tokens.TryGetValue(token, out info) || info.Expiration <= DateTime.UtcNow)
+			if (!condition)
 			{
-				return -1;
+				throw new ApiError(status, code, info);
 			}
-			return info.Uuid;
 		}
 
-		/// <summary>-1 when no token is given; 403 with the code when one is given but not valid.</summary>
-		private int OptionalUser(string token, int code)
+		private static JToken Find(IEnumerable<JToken> table, string key, int id)
 		{
-			if (string.IsNullOrEmpty(token))
-			{
-				return -1;
-			}
-			int uuid = TokenUser(token);
-			if (uuid < 0)
-			{
-				throw new ApiError(403, code, "Token expired");
-			}
-			return uuid;
+			return table.FirstOrDefault(delegate(JToken row) { return (int)row[key] == id; });
 		}
 
-		private int RequiredUser(string token)
+		private static JObject Pick(JToken source, IEnumerable<string> keys)
 		{
-			int uuid = TokenUser(token);
-			if (uuid < 0)
-			{
-				throw new ApiError(403, 105, "Token expired");
-			}
-			return uuid;
+			return new JObject(keys.Select(delegate(string key) { return new JProperty(key, source[key]); }));
 		}
 
-		private static JObject PublicAlbum(JObject album)
+		private static string Iso(DateTime time)
 		{
-			return Pick(album, "auid", "name", "uuid", "created", "thumb", "public");
-		}
-
-		private static JObject PublicImage(JObject image)
-		{
-			return Pick(image, "iuid", "name", "json", "src", "vuid", "auid");
-		}
-
-		// ---- endpoints ----
-
-		private JToken GetAlbum(string id, string token)
-		{
-			JObject album = Find(albums, "auid", id);
-			if (album == null)
-			{
-				throw new ApiError(400, 230, "Album not found");
-			}
-			int uuid = OptionalUser(token, 231);
-			if (uuid >= 0 && (int)album["uuid"] == uuid)
-			{
-				return Pick(album, "auid", "name", "uuid", "created", "thumb", "public", "usage", "draft");
-			}
-			return PublicAlbum(album);
-		}
-
-		private JToken GetImage(string id, string token)
-		{
-			JObject image = Find(images, "iuid", id);
-			if (image == null)
-			{
-				throw new ApiError(400, 202, "Image not found");
-			}
-			int uuid = OptionalUser(token, 201);
-			JObject album = Find(albums, "auid", (int)image["auid"]);
-			if (uuid >= 0 && album != null && (int)album["uuid"] == uuid)
-			{
-				return Pick(image, "iuid", "name", "json", "src", "vuid", "auid", "usage", "allowance", "marked", "published");
-			}
-			return PublicImage(image);
-		}
-
-		private JToken GetMatches(string vuid)
-		{
-			JArray result = new JArray();
-			foreach (JObject image in images.OrderBy(delegate(JObject i) { return (int)i["iuid"]; }))
-			{
-				JObject album = Find(albums, "auid", (int)image["auid"]);
-				if ((string)image["vuid"] == vuid && album != null)
-				{
-					JObject match = new JObject();
-					match["album"] = PublicAlbum(album);
-					match["image"] = PublicImage(image);
-					result.Add(match);
-				}
-			}
-			if (result.Count == 0)
-			{
-				throw new ApiError(400, 106, "No image matches this target");
-			}
-			return result;
-		}
-
-		private JToken PostAnalytics(string body)
-		{
-			JObject root;
-			try
-			{
-				root = ParseJson(body) as JObject;
-			}
-			catch (JsonException)
-			{
-				root = null;
-			}
-			bool ok = root != null;
-			JObject device = ok ? root["device"] as JObject : null;
-			ok = device != null && Is(device["uuid"], JTokenType.String) && Is(device["model"], JTokenType.String);
-			JArray sharings = ok ? root["sharings"] as JArray : null;
-			ok = sharings != null;
-			if (ok)
-			{
-				foreach (JToken item in sharings)
-				{
-					JObject sharing = item as JObject;
-					if (sharing == null || !Is(sharing["iuid"], JTokenType.Integer) || !Is(sharing["platform"], JTokenType.Integer)
-						|| !Is(sharing["content_type"], JTokenType.Integer) || !Is(sharing["shared_at"], JTokenType.String))
-					{
-						ok = false;
-					}
-				}
-			}
-			if (!ok)
-			{
-				throw new ApiError(400, 100, "Invalid analytics");
-			}
-			analytics.Add(root);
-			return new JObject();
-		}
-
-		private JToken SignIn(string body)
-		{
-			JObject o = BodyObject(body);
-			string name = Str(o, "name");
-			string pwd = Str(o, "pwd");
-			if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(pwd))
-			{
-				throw Invalid();
-			}
-			JObject user = users.FirstOrDefault(delegate(JObject u) { return (string)u["name"] == name; });
-			if (user == null)
-			{
-				throw new ApiError(400, 102, "User not found");
-			}
-			if ((string)user["password"] != pwd)
-			{
-				throw new ApiError(400, 101, "Wrong username or password");
-			}
-			DateTime expiration = DateTime.UtcNow.AddDays(30);
-			JObject result = new JObject();
-			result["token"] = IssueToken((int)user["uuid"], expiration);
-			result["uuid"] = user["uuid"].DeepClone();
-			result["name"] = user["name"].DeepClone();
-			result["email"] = user["email"].DeepClone();
-			result["expiration"] = expiration.ToString("o", CultureInfo.InvariantCulture);
-			return result;
-		}
-
-		private JToken SignUp(string body)
-		{
-			JObject o = BodyObject(body);
-			string name = Str(o, "name");
-			string email = Str(o, "email");
-			string pwd = Str(o, "pwd");
-			if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email) || string.IsNullOrEmpty(pwd) || email.IndexOf('@') < 1)
-			{
-				throw Invalid();
-			}
-			if (users.Any(delegate(JObject u) { return (string)u["name"] == name; }))
-			{
-				throw new ApiError(400, 103, "Username already taken");
-			}
-			JObject user = new JObject();
-			user["uuid"] = nextUuid++;
-			user["name"] = name;
-			user["email"] = email;
-			user["password"] = pwd;
-			users.Add(user);
-			return Pick(user, "uuid", "name", "email");
-		}
-
-		private JToken Reset(string body)
-		{
-			string email = Str(BodyObject(body), "email");
-			if (string.IsNullOrEmpty(email))
-			{
-				throw Invalid();
-			}
-			if (!users.Any(delegate(JObject u) { return string.Equals((string)u["email"], email, StringComparison.OrdinalIgnoreCase); }))
-			{
-				throw new ApiError(400, 104, "E-mail address not found");
-			}
-			return new JObject();
-		}
-
-		private JObject BookmarkShape(JObject bookmark)
-		{
-			JObject image = Find(images, "iuid", (int)bookmark["iuid"]);
-			JObject result = Pick(bookmark, "buid", "iuid");
-			result["name"] = image == null ? "" : (string)image["name"];
-			result["thumb"] = image == null ? "" : (string)image["src"];
-			result["created"] = bookmark["created"].DeepClone();
-			return result;
-		}
-
-		private JToken GetBookmarks(string token)
-		{
-			int uuid = RequiredUser(token);
-			JArray result = new JArray();
-			foreach (JObject bookmark in bookmarks.OrderBy(delegate(JObject b) { return (int)b["buid"]; }))
-			{
-				if ((int)bookmark["uuid"] == uuid)
-				{
-					result.Add(BookmarkShape(bookmark));
-				}
-			}
-			return result;
-		}
-
-		private JToken PostBookmark(string token, string body)
-		{
-			int uuid = RequiredUser(token);
-			JToken iuidToken = BodyObject(body)["iuid"];
-			if (!Is(iuidToken, JTokenType.Integer))
-			{
-				throw Invalid();
-			}
-			int iuid = (int)iuidToken;
-			if (Find(images, "iuid", iuid) == null)
-			{
-				throw new ApiError(400, 106, "Image not found");
-			}
-			if (bookmarks.Any(delegate(JObject b) { return (int)b["uuid"] == uuid && (int)b["iuid"] == iuid; }))
-			{
-				throw new ApiError(400, 107, "Already bookmarked");
-			}
-			JObject bookmark = new JObject();
-			bookmark["buid"] = nextBuid++;
-			bookmark["uuid"] = uuid;
-			bookmark["iuid"] = iuid;
-			bookmark["created"] = Now();
-			bookmarks.Add(bookmark);
-			return BookmarkShape(bookmark);
-		}
-
-		private JToken DeleteBookmark(string token, string id)
-		{
-			int uuid = RequiredUser(token);
-			JObject bookmark = Find(bookmarks, "buid", id);
-			if (bookmark == null || (int)bookmark["uuid"] != uuid)
-			{
-				throw new ApiError(400, 106, "Bookmark not found");
-			}
-			bookmarks.Remove(bookmark);
-			return new JObject();
-		}
-
-		private JToken GetComments(string id)
-		{
-			JObject image = Find(images, "iuid", id);
-			if (image == null)
-			{
-				throw new ApiError(400, 106, "Image not found");
-			}
-			int iuid = (int)image["iuid"];
-			JArray result = new JArray();
-			IEnumerable<JObject> ordered = comments
-				.Where(delegate(JObject c) { return (int)c["iuid"] == iuid; })
-				.OrderBy(delegate(JObject c) { return DateTimeOffset.Parse((string)c["date"], CultureInfo.InvariantCulture); });
-			foreach (JObject comment in ordered)
-			{
-				result.Add(Pick(comment, "content", "date"));
-			}
-			return result;
-		}
-
-		private JToken PostComment(string id, string token, string body)
-		{
-			int uuid = RequiredUser(token);
-			string content = Str(BodyObject(body), "content");
-			if (string.IsNullOrEmpty(content) || content.Trim().Length == 0)
-			{
-				throw Invalid();
-			}
-			JObject image = Find(images, "iuid", id);
-			if (image == null)
-			{
-				throw new ApiError(400, 106, "Image not found");
-			}
-			JObject comment = new JObject();
-			comment["iuid"] = image["iuid"].DeepClone();
-			comment["content"] = content;
-			comment["date"] = Now();
-			comment["uuid"] = uuid;
-			comments.Add(comment);
-			return Pick(comment, "content", "date");
+			return time.ToString("o", CultureInfo.InvariantCulture);
 		}
 	}
 }
