@@ -22,11 +22,6 @@ namespace UnityEngine
         {
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
         }
-
-        public override string ToString()
-        {
-            return string.Format("({0:F1}, {1:F1})", x, y);
-        }
     }
 
     public struct Vector3
@@ -72,29 +67,9 @@ namespace UnityEngine
             return new Vector3(a.x / d, a.y / d, a.z / d);
         }
 
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            return (a - b).sqrMagnitude < 1e-9f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b)
-        {
-            return !(a == b);
-        }
-
-        public float sqrMagnitude
-        {
-            get { return x * x + y * y + z * z; }
-        }
-
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             return a + (b - a) * t;
-        }
-
-        public override string ToString()
-        {
-            return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
         }
     }
 
@@ -122,16 +97,6 @@ namespace UnityEngine
         {
             return Euler(Vector3.Lerp(a.eulerAngles, b.eulerAngles, t));
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b)
-        {
-            return a.eulerAngles == b.eulerAngles;
-        }
-
-        public static bool operator !=(Quaternion a, Quaternion b)
-        {
-            return !(a == b);
-        }
     }
 
     public struct Color
@@ -157,11 +122,6 @@ namespace UnityEngine
         public static bool operator !=(Color x, Color y)
         {
             return !(x == y);
-        }
-
-        public override string ToString()
-        {
-            return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
         }
     }
 
@@ -386,7 +346,7 @@ namespace UnityEngine
             time = 0;
         }
 
-        internal void Tick()
+        private void Update()
         {
             if (!_playing || clip == null)
             {
@@ -398,11 +358,6 @@ namespace UnityEngine
                 time = loop ? 0 : clip.length;
                 _playing = loop;
             }
-        }
-
-        private void Update()
-        {
-            Tick();
         }
     }
 
@@ -465,65 +420,28 @@ namespace UnityEngine
 
     public enum DeviceType
     {
-        Unknown,
         Handheld,
-        Console,
-        Desktop,
     }
 
+    /// <summary>A phone's description, fixed for the stand-in.</summary>
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier
-        {
-            get { return Environment.MachineName.ToLowerInvariant() + "-standin"; }
-        }
-
-        public static string deviceModel
-        {
-            get { return "Stand-in phone"; }
-        }
-
-        public static string deviceName
-        {
-            get { return Environment.MachineName; }
-        }
-
-        public static DeviceType deviceType
-        {
-            get { return DeviceType.Handheld; }
-        }
-
-        public static string operatingSystem
-        {
-            get { return Environment.OSVersion.ToString(); }
-        }
-
-        public static string processorType
-        {
-            get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); }
-        }
-
-        public static int processorCount
-        {
-            get { return Environment.ProcessorCount; }
-        }
-
-        public static Rendering.GraphicsDeviceType graphicsDeviceType
-        {
-            get { return Rendering.GraphicsDeviceType.Null; }
-        }
-
-        public static string graphicsDeviceVendor
-        {
-            get { return "none"; }
-        }
+        public static readonly string deviceUniqueIdentifier = Environment.MachineName.ToLowerInvariant() + "-standin";
+        public static readonly string deviceModel = "Stand-in phone";
+        public static readonly string deviceName = Environment.MachineName;
+        public static readonly DeviceType deviceType = DeviceType.Handheld;
+        public static readonly string operatingSystem = Environment.OSVersion.ToString();
+        public static readonly string processorType = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+        public static readonly int processorCount = Environment.ProcessorCount;
+        public static readonly Rendering.GraphicsDeviceType graphicsDeviceType = Rendering.GraphicsDeviceType.Null;
+        public static readonly string graphicsDeviceVendor = "none";
     }
 
     /// <summary>
     /// Stand-in of the bridge to Android's Java classes: no Java runs here, so every call is logged and
     /// recorded in Calls (target, method, arguments) for the host to read.
     /// </summary>
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         public static readonly List<AndroidJavaCall> Calls = new List<AndroidJavaCall>();
         private static readonly Dictionary<string, AndroidJavaObject> statics = new Dictionary<string, AndroidJavaObject>();
@@ -552,9 +470,6 @@ namespace UnityEngine
             }
             return (T)(object)value;
         }
-
-        public void Dispose()
-        { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -576,8 +491,6 @@ namespace UnityEngine.Rendering
     public enum GraphicsDeviceType
     {
         Null,
-        OpenGLES2,
-        OpenGLES3,
     }
 }
 
