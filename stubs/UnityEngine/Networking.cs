@@ -40,7 +40,9 @@ namespace UnityEngine.Networking
         public AsyncOperation Send()
         {
             var operation = new AsyncOperation();
-            Task.Run(delegate
+            // A thread of its own (LongRunning): the blocking waits below on pool threads starved the pool
+            // the replacement server answers on, delaying answers by a second or more.
+            Task.Factory.StartNew(delegate
             {
                 try
                 {
@@ -76,7 +78,7 @@ namespace UnityEngine.Networking
                 }
                 isDone = true;
                 operation.isDone = true;
-            });
+            }, TaskCreationOptions.LongRunning);
             return operation;
         }
 
