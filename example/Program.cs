@@ -74,14 +74,21 @@ namespace Example
             }
         }
 
-        /// <summary>Prints a line each time the named property changes.</summary>
+        /// <summary>Prints a line each time the named property shows another value.</summary>
         private static void Watch(ViewModel model, string label, string property)
         {
+            string shown = null;
             model.PropertyChanged += delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
-                if (e.PropertyName == property)
+                if (e.PropertyName != property)
                 {
-                    Console.WriteLine("{0}: {1}", label, Text(sender.GetType().GetProperty(property).GetValue(sender)));
+                    return;
+                }
+                var text = Text(sender.GetType().GetProperty(property).GetValue(sender));
+                if (text != shown)
+                {
+                    shown = text;
+                    Console.WriteLine("{0}: {1}", label, text);
                 }
             };
         }
