@@ -25,7 +25,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public bool isError { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get; private set; }
 
         public static UnityWebRequest Get(string url)
         {
@@ -76,7 +75,6 @@ namespace UnityEngine.Networking
                     isError = true;
                     error = inner.Message;
                 }
-                isDone = true;
                 operation.isDone = true;
             }, TaskCreationOptions.LongRunning);
             return operation;
