@@ -11,7 +11,6 @@ namespace FlexiFramework.Tween.EasingCurve
         Linear,
         QuadIn,
         QuadOut,
-        QuadInOut,
     }
 
     public static class Easing
@@ -25,8 +24,6 @@ namespace FlexiFramework.Tween.EasingCurve
                     return t * t;
                 case EaseType.QuadOut:
                     return t * (2 - t);
-                case EaseType.QuadInOut:
-                    return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
                 default:
                     return t;
             }

@@ -36,7 +36,6 @@ namespace Vuforia
         {
             public string TargetName;
             public string UniqueTargetId;
-            public string MetaData;
         }
     }
 
@@ -149,7 +148,7 @@ namespace Vuforia
             {
                 return false;
             }
-            var result = new TargetFinder.TargetSearchResult { TargetName = targetId, UniqueTargetId = targetId, MetaData = string.Empty };
+            var result = new TargetFinder.TargetSearchResult { TargetName = targetId, UniqueTargetId = targetId };
             foreach (var handler in _handlers.ToArray())
             {
                 handler.OnNewSearchResult(result);

@@ -175,16 +175,7 @@ namespace Tests
         [Fact]
         public void ExpiredRememberedUserIsNotRestored()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
-            using (var writer = new BinaryWriter(File.Create(Path.Combine(Application.persistentDataPath, ".userdata"))))
-            {
-                writer.Write("1.0");
-                writer.Write(System.DateTime.Now.AddDays(-1).ToBinary());
-                writer.Write("token");
-                writer.Write(1);
-                writer.Write("alice");
-                writer.Write("alice@example.com");
-            }
+            RememberAlice(System.DateTime.Now.AddDays(-1), "token");
             Start(Example.Scene.Build());
             Frames(3);
             Assert.Null(account.UserData);

@@ -37,6 +37,7 @@ namespace Tests
 
         public void Dispose()
         {
+            Debug.Writer = Console.Error;
             Host.Reset();
             Server.Dispose();
             if (Directory.Exists(Data))
@@ -51,6 +52,21 @@ namespace Tests
             Host.Reset();
             ResetStatics();
             return Example.Scene.Build();
+        }
+
+        /// <summary>Writes the remembered user alice as the app stores her.</summary>
+        protected static void RememberAlice(DateTime expiration, string token)
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            using (var writer = new BinaryWriter(File.Create(Path.Combine(Application.persistentDataPath, ".userdata"))))
+            {
+                writer.Write("1.0");
+                writer.Write(expiration.ToBinary());
+                writer.Write(token);
+                writer.Write(1);
+                writer.Write("alice");
+                writer.Write("alice@example.com");
+            }
         }
 
         protected static void Until(Func<bool> condition)

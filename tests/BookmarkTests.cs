@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 
 using Ixvalin.ComponentModel;
@@ -134,16 +133,7 @@ namespace Tests
         public void ServerErrorsShowTheServersText()
         {
             var expired = Server.IssueToken(1, System.DateTime.Now.AddDays(-1));
-            Directory.CreateDirectory(Application.persistentDataPath);
-            using (var writer = new BinaryWriter(File.Create(Path.Combine(Application.persistentDataPath, ".userdata"))))
-            {
-                writer.Write("1.0");
-                writer.Write(System.DateTime.Now.AddDays(1).ToBinary());
-                writer.Write(expired);
-                writer.Write(1);
-                writer.Write("alice");
-                writer.Write("alice@example.com");
-            }
+            RememberAlice(System.DateTime.Now.AddDays(1), expired);
             Start();
             Until(delegate { return log.Contains("GetBookmarksFailed: Token expired"); });
 

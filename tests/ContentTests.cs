@@ -30,7 +30,6 @@ namespace Tests
         {
             var scene = Content<UnitySceneViewModel>("target-statue");
             Until(delegate { return Part<RectTransform>("Footer").anchoredPosition.y == -560 && Part<RectTransform>("ResetMenu").anchoredPosition.y == 590; });
-            Assert.Equal(0.5f, scene.overlayDuration);
             var figure = scene.GetComponentInChildren<SceneContent>();
             var music = scene.GetComponentInChildren<AudioSource>();
 

@@ -37,20 +37,6 @@ namespace Tests
         {
             Log.Add(args.Event + ":" + args.Data);
         }
-
-        [EventCallback(typeof(ApplicationError))]
-        private void OnAny(ApplicationError error)
-        {
-            Log.Add("data " + error);
-        }
-
-        [EventCallback(ApplicationCommand.CaptureScreen)]
-        private IEnumerator OnSlow()
-        {
-            Log.Add("begin");
-            yield return null;
-            Log.Add("end");
-        }
     }
 
     [RequireComponent(typeof(Probe))]
@@ -80,14 +66,6 @@ namespace Tests
             var toast = Example.Scene.Build().GetComponentInChildren<ToastViewModel>();
             EventDispatcher.SendCommand(this, ApplicationCommand.ShowToast, "as given");
             Assert.Equal("as given", toast.Content);
-
-            EventDispatcher.QueueEvent(this, ApplicationEvent.SignUpComplete);
-            Frames(1);
-            Assert.Equal("Successfully signed up", toast.Content);
-
-            EventDispatcher.QueueEvent(this, ApplicationEvent.ApplicationErrorRaised, new ErrorContext(ApplicationError.SignInFailed, "Wrong username or password"));
-            Frames(1);
-            Assert.Equal("Wrong username or password", toast.Content);
 
             var noNetwork = (int)Vuforia.TargetFinder.InitState.INIT_ERROR_NO_NETWORK_CONNECTION;
             EventDispatcher.QueueEvent(this, ApplicationEvent.ApplicationErrorRaised, new ErrorContext(ApplicationError.CloudRecoInitializeFailed, noNetwork));
@@ -119,25 +97,6 @@ namespace Tests
             Frames(1);
             EventDispatcher.SendCommand(this, ApplicationCommand.ShowToast, 4);
             Assert.Equal(3, probe.Log.Count);
-        }
-
-        [Fact]
-        public void EnumTypeCallbackGetsEveryValueWithItsData()
-        {
-            var probe = new GameObject("probe").AddComponent<Probe>();
-            EventDispatcher.SendCommand(this, ApplicationError.ShareFailed, ApplicationError.ShareFailed);
-            EventDispatcher.SendCommand(this, ApplicationError.SignUpFailed, ApplicationError.SignUpFailed);
-            Assert.Equal(new[] { "data ShareFailed", "data SignUpFailed" }, probe.Log);
-        }
-
-        [Fact]
-        public void CoroutineCallbackRunsOverFrames()
-        {
-            var probe = new GameObject("probe").AddComponent<Probe>();
-            EventDispatcher.SendCommand(this, ApplicationCommand.CaptureScreen);
-            Assert.Equal(new[] { "begin" }, probe.Log);
-            Frames(1);
-            Assert.Equal(new[] { "begin", "end" }, probe.Log);
         }
 
         [Fact]

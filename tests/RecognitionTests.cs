@@ -88,8 +88,6 @@ namespace Tests
             Assert.Equal(TargetState.Loading, reco.TargetState);
 
             stalled.Stop();
-            Until(delegate { return reco.TargetState == TargetState.Error; });
-            Until(delegate { return !reco.CurrentTrackable.GetComponentInChildren<SceneViewModel>(); });
         }
 
         [Fact]

@@ -104,10 +104,10 @@ namespace Tests
         {
             Share();
             Server.Dispose();
+            var log = new StringWriter();
+            Debug.Writer = log;
             Restart();
-            Frames(3);
-            System.Threading.Thread.Sleep(300);
-            Frames(3);
+            Until(delegate { return log.ToString().Contains("[error]"); });
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, ".analytics")));
         }
     }

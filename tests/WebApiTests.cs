@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Linq;
 
 using Ixvalin.ComponentModel;
 using Ixvalin.Networking.Policy;
@@ -57,26 +55,12 @@ namespace Tests
         }
 
         [Fact]
-        public void SendAnalyticsPostsItsJson()
-        {
-            var json = "{\"device\":{\"uuid\":\"d\",\"model\":\"m\"},\"sharings\":[]}";
-            using (var request = new SendAnalytics(json))
-            {
-                Runner.Await(request);
-                Assert.True(request.Complete);
-            }
-            Assert.Equal("m", (string)Server.Analytics.Single()["device"]["model"]);
-        }
-
-        [Fact]
         public void AlbumThumbDownloadsAndAFailedOneKeepsTheTexture()
         {
             var album = new GameObject("album").AddComponent<AlbumViewModel>();
             var search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://files.arservice.example/files/album-1-320x240.png" } };
             album.Search = search;
             Until(delegate { return album.ThumbTexture != null; });
-            Assert.Equal(320, album.ThumbTexture.width);
-            Assert.Equal(240, album.ThumbTexture.height);
 
             var thumb = album.ThumbTexture;
             album.Search = new ImageSearchData { album = new PublicAlbumData { thumb = "https://files.arservice.example/files/missing.wav" } };

@@ -31,7 +31,6 @@ namespace Ixvalin.ComponentModel
         RecordingComplete,
         VuforiaStateChanged,
         VuforiaModeChanged,
-        PreviewStateChanged,
         TargetStateChanged,
     }
 

@@ -9,12 +9,9 @@ namespace Ixvalin.ComponentModel
     {
         public EventArgs(object sender, Enum underlyingEvent, object data)
         {
-            Sender = sender;
             Event = underlyingEvent;
             Data = data;
         }
-
-        public object Sender { get; private set; }
 
         public Enum Event { get; private set; }
 

@@ -5,7 +5,7 @@ namespace Ixvalin.ComponentModel
 {
     /// <summary>
     /// Base class of view models that follow the AR camera. Like the application state, the Vuforia
-    /// state, mode and preview flag are static, shared by every instance, and each change is queued as an
+    /// state and mode are static, shared by every instance, and each change is queued as an
     /// event that every instance turns into its own PropertyChanged.
     /// </summary>
     public abstract class VuforiaViewModel : ApplicationViewModel
@@ -13,7 +13,6 @@ namespace Ixvalin.ComponentModel
         private static VuforiaState _vuforiaState;
         private static VuforiaState _lastVuforiaState;
         private static VuforiaMode _vuforiaMode;
-        private static bool _isPreview;
 
         [Configurable("vuforia.mode")]
         private VuforiaMode _mode = VuforiaMode.Cloud;
@@ -63,21 +62,12 @@ namespace Ixvalin.ComponentModel
             }
         }
 
+        /// <summary>Nothing sets it: the camera never previews.</summary>
         public bool IsPreview
         {
             get
             {
-                return _isPreview;
-            }
-            protected set
-            {
-                if (_isPreview == value)
-                {
-                    return;
-                }
-
-                _isPreview = value;
-                EventDispatcher.QueueEvent(this, ApplicationEvent.PreviewStateChanged, value);
+                return false;
             }
         }
 
@@ -97,12 +87,6 @@ namespace Ixvalin.ComponentModel
         protected virtual void OnVuforiaModeChanged(VuforiaMode mode)
         {
             OnPropertyChanged("VuforiaMode");
-        }
-
-        [EventCallback(ApplicationEvent.PreviewStateChanged)]
-        protected virtual void OnPreviewStateChanged(bool preview)
-        {
-            OnPropertyChanged("IsPreview");
         }
     } // VuforiaViewModel
 } // Ixvalin.ComponentModel

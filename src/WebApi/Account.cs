@@ -37,9 +37,6 @@ namespace Ixvalin.WebApi
         public SignUp(string name, string email, string pwd)
             : base(JsonPost(Server + "/users/signup", new JObject { { "name", name }, { "email", email }, { "pwd", pwd } }.ToString()))
         { }
-
-        protected override void OnAnswer(JToken answer)
-        { }
     } // SignUp
 
     /// <summary>
@@ -49,9 +46,6 @@ namespace Ixvalin.WebApi
     {
         public ResetPassword(string email)
             : base(JsonPost(Server + "/users/reset", new JObject { { "email", email } }.ToString()))
-        { }
-
-        protected override void OnAnswer(JToken answer)
         { }
     } // ResetPassword
 } // Ixvalin.WebApi

@@ -24,7 +24,8 @@ namespace Ixvalin.WebApi
 
         public WebErrorCode Error { get; private set; }
 
-        protected abstract void OnAnswer(JToken answer);
+        protected virtual void OnAnswer(JToken answer)
+        { }
 
         protected override void OnComplete()
         {

@@ -45,8 +45,5 @@ namespace Ixvalin.WebApi
         public RemoveBookmark(string token, int buid)
             : base(UnityWebRequest.Delete(Server + "/bookmarks/" + buid), token)
         { }
-
-        protected override void OnAnswer(JToken answer)
-        { }
     } // RemoveBookmark
 } // Ixvalin.WebApi

@@ -39,8 +39,5 @@ namespace Ixvalin.WebApi
         public PostComment(int iuid, string content, string token)
             : base(JsonPost(Server + "/artools/images/" + iuid + "/comments", new JObject { { "content", content } }.ToString()), token)
         { }
-
-        protected override void OnAnswer(JToken answer)
-        { }
     } // PostComment
 } // Ixvalin.WebApi

@@ -75,7 +75,5 @@ namespace Ixvalin.WebApi
         public int buid;
         public int iuid;
         public string name;
-        public string thumb;
-        public DateTime created;
     }
 }

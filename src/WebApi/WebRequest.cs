@@ -13,14 +13,6 @@ namespace Ixvalin.WebApi
     public enum WebErrorCode
     {
         NoError = 0,
-        InvalidParameter = 100,
-        WrongPassword = 101,
-        UserNotFound = 102,
-        NameTaken = 103,
-        EmailNotFound = 104,
-        TokenExpired = 105,
-        NotFound = 106,
-        AlreadyExists = 107,
     }
 
     /// <summary>

@@ -14,8 +14,8 @@ namespace ReplacementServer
 		private static readonly Regex SizedPng = new Regex("-([0-9]{1,4})x([0-9]{1,4})\\.png$");
 
 		/// <summary>
-		/// A file shipped in stubs/Server/files, else a blank PNG of the size its name gives, else a blank
-		/// placeholder of a file the seed names.
+		/// A file shipped in stubs/Server/files, else a blank placeholder of a file the seed names (a PNG of
+		/// the size its name gives).
 		/// </summary>
 		private void ServeFile(HttpListenerResponse response, string name)
 		{
@@ -32,13 +32,9 @@ namespace ReplacementServer
 					data = copy.ToArray();
 				}
 			}
-			else if (size.Success)
-			{
-				data = Texture2D.BlankPng(int.Parse(size.Groups[1].Value, CultureInfo.InvariantCulture), int.Parse(size.Groups[2].Value, CultureInfo.InvariantCulture));
-			}
 			else if (seedText.Contains("/files/" + name + "\""))
 			{
-				data = png ? Texture2D.BlankPng(64, 64) : new byte[16];
+				data = !png ? new byte[16] : size.Success ? Texture2D.BlankPng(int.Parse(size.Groups[1].Value, CultureInfo.InvariantCulture), int.Parse(size.Groups[2].Value, CultureInfo.InvariantCulture)) : Texture2D.BlankPng(64, 64);
 			}
 			if (data == null)
 			{

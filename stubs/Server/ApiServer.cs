@@ -267,8 +267,8 @@ namespace ReplacementServer
 		private JObject BookmarkShape(JToken b)
 		{
 			JToken image = Find(images, "iuid", (int)b["iuid"]);
-			JToken name = image == null ? "" : image["name"], thumb = image == null ? "" : image["src"];
-			return JObject.FromObject(new { buid = b["buid"], iuid = b["iuid"], name, thumb, created = b["created"] });
+			JToken name = image == null ? "" : image["name"];
+			return JObject.FromObject(new { buid = b["buid"], iuid = b["iuid"], name });
 		}
 
 		/// <summary>The token's user; -1 when optional and not given; 403 with the code when unknown or expired.</summary>

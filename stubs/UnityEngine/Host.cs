@@ -171,7 +171,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-        private object _waiting;
+        private AsyncOperation _waiting;
         private int _readyFrame;
         internal bool done;
 
@@ -188,7 +188,7 @@ namespace UnityEngine
             }
             if (_waiting != null)
             {
-                if (!IsDone(_waiting))
+                if (!_waiting.isDone)
                 {
                     return;
                 }
@@ -220,24 +220,11 @@ namespace UnityEngine
                     _stack.Push((IEnumerator)current);
                     continue;
                 }
-                // null, an AsyncOperation or a Coroutine: resume on a later frame.
-                if (current is AsyncOperation || current is Coroutine)
-                {
-                    _waiting = current;
-                }
+                // null or an AsyncOperation: resume on a later frame.
+                _waiting = current as AsyncOperation;
                 _readyFrame = Time.frameCount + 1;
                 return;
             }
-        }
-
-        private static bool IsDone(object waiting)
-        {
-            var operation = waiting as AsyncOperation;
-            if (operation != null)
-            {
-                return operation.isDone;
-            }
-            return ((Coroutine)waiting).done;
         }
     }
 

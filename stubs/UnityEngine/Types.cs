@@ -248,11 +248,7 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
         public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
-
-        public Shader shader { get; set; }
+        { }
 
         public void SetColor(string name, Color value)
         {
@@ -323,11 +319,6 @@ namespace UnityEngine
         public bool mute;
         private bool _playing;
 
-        public bool isPlaying
-        {
-            get { return _playing; }
-        }
-
         public float time { get; set; }
 
         public void Play()
@@ -393,22 +384,18 @@ namespace UnityEngine
 
     public enum SendMessageOptions
     {
-        RequireReceiver,
         DontRequireReceiver,
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public RequireComponent(Type type) : this(type, null, null)
+        public RequireComponent(Type type) : this(type, null)
         { }
 
-        public RequireComponent(Type type, Type type2) : this(type, type2, null)
-        { }
-
-        public RequireComponent(Type type, Type type2, Type type3)
+        public RequireComponent(Type type, Type type2)
         {
-            Types = new[] { type, type2, type3 };
+            Types = new[] { type, type2 };
         }
 
         public Type[] Types { get; private set; }
@@ -444,9 +431,8 @@ namespace UnityEngine
     public class AndroidJavaObject
     {
         public static readonly List<AndroidJavaCall> Calls = new List<AndroidJavaCall>();
-        private static readonly Dictionary<string, AndroidJavaObject> statics = new Dictionary<string, AndroidJavaObject>();
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             ClassName = className;
         }
@@ -461,14 +447,7 @@ namespace UnityEngine
 
         public T GetStatic<T>(string fieldName)
         {
-            var key = ClassName + "." + fieldName;
-            AndroidJavaObject value;
-            if (!statics.TryGetValue(key, out value))
-            {
-                value = new AndroidJavaObject(ClassName);
-                statics[key] = value;
-            }
-            return (T)(object)value;
+            return (T)(object)new AndroidJavaObject(ClassName);
         }
     }
 

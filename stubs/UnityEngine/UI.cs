@@ -1,5 +1,5 @@
 // Stand-in of the Unity engine (UnityEngine.UI and UnityEngine.Events): UI components as plain data
-// holders, events with persistent (editor-wired) and runtime listeners. Not part of the app.
+// holders, events with persistent (editor-wired) listeners. Not part of the app.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -11,7 +11,6 @@ namespace UnityEngine.Events
     public enum UnityEventCallState
     {
         Off,
-        EditorAndRuntime,
         RuntimeOnly,
     }
 
@@ -19,7 +18,6 @@ namespace UnityEngine.Events
     {
         private readonly List<System.Delegate> _persistent = new List<System.Delegate>();
         private readonly List<UnityEventCallState> _states = new List<UnityEventCallState>();
-        private readonly List<System.Delegate> _runtime = new List<System.Delegate>();
 
         public int GetPersistentEventCount()
         {
@@ -38,16 +36,6 @@ namespace UnityEngine.Events
             _states.Add(UnityEventCallState.RuntimeOnly);
         }
 
-        protected void AddRuntime(System.Delegate call)
-        {
-            _runtime.Add(call);
-        }
-
-        protected void RemoveRuntime(System.Delegate call)
-        {
-            _runtime.Remove(call);
-        }
-
         protected void InvokeAll(params object[] args)
         {
             for (var i = 0; i < _persistent.Count; i++)
@@ -57,10 +45,6 @@ namespace UnityEngine.Events
                     _persistent[i].DynamicInvoke(args);
                 }
             }
-            foreach (var call in _runtime.ToArray())
-            {
-                call.DynamicInvoke(args);
-            }
         }
     }
 
@@ -69,16 +53,6 @@ namespace UnityEngine.Events
         public void AddPersistentListener(UnityAction call)
         {
             AddPersistent(call);
-        }
-
-        public void AddListener(UnityAction call)
-        {
-            AddRuntime(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveRuntime(call);
         }
 
         public void Invoke()
@@ -92,16 +66,6 @@ namespace UnityEngine.Events
         public void AddPersistentListener(UnityAction<T0> call)
         {
             AddPersistent(call);
-        }
-
-        public void AddListener(UnityAction<T0> call)
-        {
-            AddRuntime(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RemoveRuntime(call);
         }
 
         public void Invoke(T0 arg0)
