@@ -60,12 +60,12 @@ namespace Tests
             return popup;
         }
 
-        private void SignUp(string name, string email)
+        private void SignUp(string name, string email, string repeat = "pw")
         {
             Type("SignUp/userName", name);
             Type("SignUp/email", email);
             Type("SignUp/password", "pw");
-            Type("SignUp/confirmPassword", "pw");
+            Type("SignUp/confirmPassword", repeat);
             root.GetComponentInChildren<SignUp>().SendSignUp();
         }
 
@@ -160,6 +160,7 @@ namespace Tests
             Start(Example.Scene.Build());
             SignIn("", "secret");
             SignUp("dave", "");
+            SignUp("frank", "frank@example.com", "beta2");
             EventDispatcher.SendCommand(this, ApplicationCommand.ResetPassword, "");
             Frames(3);
             Assert.Equal("E-mail address cannot be empty", toast.Content);
@@ -167,6 +168,7 @@ namespace Tests
             {
                 "SignInFailed: Username cannot be empty",
                 "SignInFailed: E-mail address cannot be empty",
+                "SignUpFailed: Passwords do not match",
                 "SignInFailed: E-mail address cannot be empty",
             }, log.Where(delegate(string e) { return e.Contains(":"); }));
             Assert.DoesNotContain(log, delegate(string e) { return e.EndsWith("Begin"); });

@@ -167,8 +167,8 @@ namespace Tests
             Until(delegate { return Part<Image>("Footer/Fill").fillAmount > 0.5f; });
             Until(delegate { return !tracked.IsRecording; });
             Assert.False(Part<Toggle>("Footer/Record").isOn);
-            Until(delegate { return log.Contains("RecordingComplete"); });
-            Assert.EndsWith(".mp4", Directory.GetFiles(Application.temporaryCachePath, "*.mp4", SearchOption.AllDirectories).Single());
+            Until(delegate { return toast.Content == "Successfully saved to your device"; });
+            Assert.Single(Directory.GetFiles(Application.persistentDataPath, "*.mp4"));
         }
 
         [Fact]

@@ -86,7 +86,14 @@ namespace Tests
         [Fact]
         public void SharingsAreRecordedThenUploadedAtTheNextStart()
         {
+            // Away from UTC, a local time labelled GMT would be hours off.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
+            var shared = DateTime.UtcNow;
             Share();
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
             var file = Path.Combine(Application.persistentDataPath, ".analytics");
             Assert.True(File.Exists(file));
 
@@ -96,6 +103,7 @@ namespace Tests
             Assert.Equal(3, (int)sharing["iuid"]);
             Assert.Equal(1, (int)sharing["platform"]);
             Assert.Equal(1, (int)sharing["content_type"]);
+            Assert.InRange((DateTime.ParseExact((string)sharing["shared_at"], "R", null) - shared).TotalSeconds, -1, 5);
             Until(delegate { return !File.Exists(file); });
         }
 

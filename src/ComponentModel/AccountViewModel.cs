@@ -103,8 +103,8 @@ namespace Ixvalin.ComponentModel
         }
 
         /// <summary>
-        /// Needs "name", "email" and "pwd" keys. Unlike sign-in, success carries no user data and
-        /// leaves UserData untouched.
+        /// Needs "name", "email", "pwd" and "repeat" keys; a "repeat" that differs from "pwd" is refused
+        /// before any request. Unlike sign-in, success carries no user data and leaves UserData untouched.
         /// </summary>
         [EventCallback(ApplicationCommand.UserSignUp)]
         private IEnumerator OnSignUp(Dictionary<string, string> credential)
@@ -124,6 +124,12 @@ namespace Ixvalin.ComponentModel
             if (string.IsNullOrEmpty(credential["pwd"]))
             {
                 RaiseError(ApplicationError.SignInFailed, "Password cannot be empty");
+                yield break;
+            }
+
+            if (credential["pwd"] != credential["repeat"])
+            {
+                RaiseError(ApplicationError.SignUpFailed, "Passwords do not match");
                 yield break;
             }
 

@@ -341,8 +341,8 @@ namespace Ixvalin.ComponentModel
                     stream.Write(_image.iuid);
                     stream.Write(items[0]);
                     stream.Write(items[1]);
-                    // "R" gives the RFC 1123 pattern.
-                    stream.Write(DateTime.Now.ToString("R"));
+                    // "R" gives the RFC 1123 pattern, which labels the time GMT without converting it.
+                    stream.Write(DateTime.UtcNow.ToString("R"));
                 }
             }
             catch (Exception ex)

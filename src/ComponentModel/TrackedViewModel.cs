@@ -304,6 +304,18 @@ namespace Ixvalin.ComponentModel
         }
 
         /// <summary>
+        /// The handler of <see cref="E:RecordingComplete" />: saves the recording beside the screenshots
+        /// </summary>
+        /// <param name="path">The recording in the temporary cache</param>
+        [EventCallback(ApplicationEvent.RecordingComplete)]
+        private void OnRecordingComplete(string path)
+        {
+            var saved = Path.Combine(Application.persistentDataPath, Path.GetFileName(path));
+            File.Move(path, saved);
+            EventDispatcher.QueueEvent(this, ApplicationEvent.SaveScreenshotOrRecordingComplete, saved);
+        }
+
+        /// <summary>
         /// The handler of <see cref="E:RequestMatchesComplete" />
         /// </summary>
         /// <param name="searches">The image search result</param>

@@ -48,8 +48,7 @@ namespace Ixvalin.ComponentModel.View {
         }
 
         public void SendSignUp() {
-            // "repeat" is sent next to "pwd" without comparing them. Any mismatch handling happens
-            // wherever the command is received.
+            // "repeat" is sent next to "pwd" without comparing them. The receiver refuses a mismatch.
             EventDispatcher.SendCommand(this, ApplicationCommand.UserSignUp, 
                 new System.Collections.Generic.Dictionary<string, string> {
                     {"name", _userName.text},
