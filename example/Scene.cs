@@ -1,8 +1,10 @@
 using System.Reflection;
 
 using Ixvalin.ComponentModel;
+using Ixvalin.ComponentModel.View;
 
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -17,7 +19,9 @@ namespace Example
             var root = new GameObject("App", typeof(RectTransform), typeof(MainViewModel));
             root.SetActive(false);
 
-            Child(root, "Toast", typeof(ToastViewModel));
+            var toast = Child(root, "Toast", typeof(Toast));
+            toast.GetComponent<CanvasGroup>().alpha = 0;
+            Wire(toast.GetComponent<Toast>(), "_text", Child(toast, "Text", typeof(Text)).GetComponent<Text>());
             Accounts(root);
             Recognition(root);
             Bookmarks(root);

@@ -103,10 +103,13 @@ namespace Tests
             Assert.Equal(2f, audio.GetComponent<AudioSource>().clip.length);
             Assert.True(audio.AutoPlay);
             Assert.False(audio.Loop);
-            Assert.Equal(480, audio.Background.height);
-            Assert.Equal("Night sounds", audio.Foreground);
-            Assert.Equal(new Color(1, 1, 1, 1), audio.ForegroundColor);
-            Assert.Equal(24, audio.FontSize);
+            var background = audio.transform.Find("Background").GetComponent<RawImage>();
+            Assert.Equal(480, background.texture.height);
+            Assert.Equal(new Color(0, 0, 0, 1), background.color);
+            var text = audio.transform.Find("Foreground").GetComponent<Text>();
+            Assert.Equal("Night sounds", text.text);
+            Assert.Equal(new Color(1, 1, 1, 1), text.color);
+            Assert.Equal(24, text.fontSize);
             Until(delegate { return audio.IsPlaying; });
 
             EventDispatcher.SendCommand(this, ApplicationCommand.PlayInFullScreen, (IVideoPlayer)null);

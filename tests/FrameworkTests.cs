@@ -7,6 +7,7 @@ using Ixvalin.ComponentModel.EventSystem;
 using Ixvalin.ComponentModel.Observable;
 
 using UnityEngine;
+using UnityEngine.UI;
 
 using Xunit;
 
@@ -64,8 +65,16 @@ namespace Tests
         public void ToastShowsCommandsEventsAndErrors()
         {
             var toast = Example.Scene.Build().GetComponentInChildren<ToastViewModel>();
+            var group = toast.GetComponent<CanvasGroup>();
             EventDispatcher.SendCommand(this, ApplicationCommand.ShowToast, "as given");
-            Assert.Equal("as given", toast.Content);
+            Assert.Equal("as given", toast.transform.Find("Text").GetComponent<Text>().text);
+            Frames(45);
+            Assert.Equal(1, group.alpha);
+            // The same text again shows again and starts the time again.
+            EventDispatcher.SendCommand(this, ApplicationCommand.ShowToast, "as given");
+            Frames(45);
+            Assert.Equal(1, group.alpha);
+            Until(delegate { return group.alpha == 0; });
 
             var noNetwork = (int)Vuforia.TargetFinder.InitState.INIT_ERROR_NO_NETWORK_CONNECTION;
             EventDispatcher.QueueEvent(this, ApplicationEvent.ApplicationErrorRaised, new ErrorContext(ApplicationError.CloudRecoInitializeFailed, noNetwork));
