@@ -8,7 +8,7 @@ namespace Example
 {
     public static partial class Scene
     {
-        /// <summary>The bookmark list page: its Content, the list in it and the placeholder row.</summary>
+        /// <summary>The bookmark list page: its Content, the list in it, the placeholder row and the button that opens the Content.</summary>
         private static void Bookmarks(GameObject root)
         {
             var page = Page(root, "BookmarkList", typeof(BookmarkList));
@@ -17,6 +17,7 @@ namespace Example
             Wire(view, "_content", content.GetComponent<Content>());
             Wire(view, "_list", Child(content, "List", typeof(LayoutGroup)).GetComponent<LayoutGroup>());
             Wire(view, "_placeholderPrefab", Resources.Load<GameObject>("Views/BookmarkPlaceholder"));
+            Child(page, "Open", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(content.GetComponent<Content>().Show);
         }
     }
 }

@@ -50,14 +50,14 @@ namespace Tests
             get { return root.transform.Find("TargetTracked/Footer/Bookmark").GetComponent<Toggle>(); }
         }
 
-        /// <summary>The list's rows by name, "-" for the placeholder.</summary>
+        /// <summary>The list's rows by the name they show, "-" for the placeholder.</summary>
         private string Shown()
         {
             var shown = new List<string>();
             foreach (Transform child in root.transform.Find("BookmarkList/Content/List"))
             {
-                var row = child.GetComponent<BookmarkViewModel>();
-                shown.Add(row ? row.Bookmark.name : "-");
+                var row = child.Find("Name");
+                shown.Add(row ? row.GetComponent<Text>().text : "-");
             }
             return string.Join(",", shown);
         }
@@ -120,6 +120,8 @@ namespace Tests
             Until(delegate { return Alpha("BookmarkList") == 1; });
             view.OnEndDrag(new PointerEventData { pressPosition = new Vector2(100, 300), position = new Vector2(300, 300) });
             Until(delegate { return Alpha("BookmarkList/Content") == 0; });
+            root.transform.Find("BookmarkList/Open").GetComponent<Button>().onClick.Invoke();
+            Until(delegate { return Alpha("BookmarkList/Content") == 1 && Shown() == "-"; });
 
             Recognise("target-bridge");
             Until(delegate { return Alpha("BookmarkList") == 0; });

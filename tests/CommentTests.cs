@@ -65,13 +65,17 @@ namespace Tests
         }
 
         [Fact]
-        public void SubmitPostsAndReloadsAndAnEmptyInputSendsNothing()
+        public void SignedOutSubmitAsksForSignInThenPostsAndAnEmptyInputSendsNothing()
         {
             Open("target-bridge");
-            EventDispatcher.SendCommand(this, ApplicationCommand.UserSignIn, new Dictionary<string, string> { { "name", "alice" }, { "pwd", "secret" } });
-            Until(delegate { return comments.UserData != null; });
             var view = root.GetComponentInChildren<Comments>();
             Until(delegate { return Rows().Length == 2; });
+            Part<InputField>("Input").text = "Great shot";
+            view.Submit();
+            Assert.True(root.GetComponentInChildren<SignInPopupViewModel>().SigningIn);
+            EventDispatcher.SendCommand(this, ApplicationCommand.UserSignIn, new Dictionary<string, string> { { "name", "alice" }, { "pwd", "secret" } });
+            Until(delegate { return comments.UserData != null; });
+            Assert.Equal("Great shot", Part<InputField>("Input").text);
 
             Part<InputField>("Input").text = "";
             view.Submit();

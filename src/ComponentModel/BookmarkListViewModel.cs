@@ -74,10 +74,7 @@ namespace Ixvalin.ComponentModel
         {
             if (UserData == null)
             {
-                foreach (var popup in FindObjectsOfType<SignInPopupViewModel>())
-                {
-                    popup.SigningIn = true;
-                }
+                SignInPopupViewModel.AskForSignIn();
                 yield break;
             }
 

@@ -58,12 +58,15 @@ namespace Ixvalin.ComponentModel
             yield return Load();
         }
 
+        /// <summary>
+        /// Posts the comment and reloads; with no user it opens the sign-in popup instead.
+        /// </summary>
         [EventCallback(ApplicationCommand.SubmitComment)]
         private IEnumerator OnSubmitComment(string content)
         {
             if (UserData == null)
             {
-                RaiseError(ApplicationError.SubmitCommentFailed);
+                SignInPopupViewModel.AskForSignIn();
                 yield break;
             }
 

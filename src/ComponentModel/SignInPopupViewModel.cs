@@ -24,6 +24,17 @@ namespace Ixvalin.ComponentModel
             }
         }
 
+        /// <summary>
+        /// Opens every sign-in popup: what an action that needs a signed-in user does without one.
+        /// </summary>
+        public static void AskForSignIn()
+        {
+            foreach (var popup in FindObjectsOfType<SignInPopupViewModel>())
+            {
+                popup.SigningIn = true;
+            }
+        }
+
         [EventCallback(ApplicationEvent.SignInComplete)]
         private void OnSignInComplete()
         {

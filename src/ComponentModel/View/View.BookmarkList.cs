@@ -6,6 +6,21 @@ using Ixvalin.ComponentModel.Observable;
 
 namespace Ixvalin.ComponentModel.View
 {
+    [RequireComponent(typeof(BookmarkViewModel))]
+    public sealed class Bookmark : View<BookmarkViewModel>
+    {
+        #region Serialize
+        [SerializeField]
+        private Text    _name;
+        #endregion
+
+        [PropertyChangedCallback("Bookmark")]
+        private void OnBookmarkChanged()
+        {
+            _name.text = Context.Bookmark.name;
+        }
+    }
+
     [RequireComponent(typeof(BookmarkListViewModel))]
     public sealed class BookmarkList : UISwipeView<BookmarkListViewModel>
     {
