@@ -25,7 +25,9 @@ namespace Example
             var cloudReco = Child(root, "CloudReco", typeof(CloudReco));
             Wire(cloudReco.GetComponent<CloudRecoViewModel>(), "_cloudReco", camera.GetComponent<CloudRecoBehaviour>());
             Wire(cloudReco.GetComponent<CloudRecoViewModel>(), "_imageTarget", template.GetComponent<ImageTargetBehaviour>());
-            Wire(cloudReco.GetComponent<CloudReco>(), "_particles", Child(cloudReco, "Particles"));
+            var particles = Child(cloudReco, "Particles");
+            particles.SetActive(false);
+            Wire(cloudReco.GetComponent<CloudReco>(), "_particles", particles);
 
             var overlay = Page(root, "TargetTracked", typeof(TargetTracked));
             var view = overlay.GetComponent<TargetTracked>();

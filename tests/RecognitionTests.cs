@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IndicatorSitsOnTheTargetWhileContentLoads()
+        public void IndicatorSitsOnTheTargetWhileContentLoadsAndACloseEndsTheLoad()
         {
             var stalled = new TcpListener(IPAddress.Loopback, 0);
             stalled.Start();
@@ -87,7 +87,12 @@ namespace Tests
             Until(delegate { return reco.CurrentTrackable.GetComponentInChildren<SceneViewModel>(); });
             Assert.Equal(TargetState.Loading, reco.TargetState);
 
+            root.GetComponentInChildren<TargetTracked>().CloseTarget();
             stalled.Stop();
+            Host.MapHost("files.arservice.example", Server.Address);
+            Recognise("target-bridge");
+            Until(delegate { return reco.TargetState == TargetState.Loaded; });
+            Assert.DoesNotContain("DownloadScenesFailed: ", log);
         }
 
         [Fact]
@@ -96,15 +101,25 @@ namespace Tests
             Start();
             Recognise("target-bridge");
             Until(delegate { return reco.TargetState == TargetState.Loaded; });
-            log.Clear();
-            EventDispatcher.SendCommand(this, ApplicationCommand.SwitchSearchResult, tracked.Searches[1]);
+            var view = root.GetComponentInChildren<TargetTracked>();
+            view.OpenRecoImageList();
+            var rows = Part<LayoutGroup>("List/Group").GetComponentsInChildren<Album>();
+            Until(delegate { return rows.All(delegate(Album a) { return a.transform.Find("Thumb").GetComponent<RawImage>().texture; }); });
+            // A choice while another loads ends that load: only the last one's content is made.
+            rows[1].Select();
+            rows[0].Select();
+            rows[1].Select();
             Assert.Same(tracked.Searches[1], tracked.CurrentSearch);
             Assert.Equal("Museum", Part<Text>("Header/Title").text);
-            var rows = Part<LayoutGroup>("List/Group").GetComponentsInChildren<AlbumViewModel>();
-            Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
+            Assert.True(rows[1].transform.Find("Selected").GetComponent<Image>().enabled);
+            Assert.False(rows[0].transform.Find("Selected").GetComponent<Image>().enabled);
             var thumb = tracked.ThumbTexture;
             Until(delegate { return tracked.ThumbTexture != thumb; });
-            Until(delegate { return log.Contains("Resumed"); });
+            Until(delegate { return reco.TargetState == TargetState.Loaded && CameraDevice.Instance.IsRunning; });
+            Assert.IsType<AudioPlayerViewModel>(Assert.Single(Object.FindObjectsOfType<MediaPlayerViewModel>()));
+
+            view.CloseTarget();
+            Assert.True(root.GetComponentInChildren<CloudRecoBehaviour>().Sees("target-statue"));
         }
 
         [Fact]
@@ -216,12 +231,13 @@ namespace Tests
             root.GetComponentInChildren<CloudRecoBehaviour>().ReportUpdateError(TargetFinder.UpdateState.UPDATE_ERROR_BAD_FRAME_QUALITY);
             Until(delegate { return toast.Content == "Bad frame quality"; });
 
-            Restart();
+            var app = Restart();
             var camera = GameObject.FindObjectsOfType<CloudRecoBehaviour>().Single();
             camera.InitError = TargetFinder.InitState.INIT_ERROR_SERVICE_NOT_AVAILABLE;
             toast = GameObject.FindObjectsOfType<ToastViewModel>().Single();
             Until(delegate { return toast.Content == "Service not available"; });
             Assert.False(camera.CloudRecoEnabled);
+            Assert.False(app.transform.Find("CloudReco/Particles").gameObject.activeSelf);
         }
     }
 }

@@ -37,6 +37,11 @@ namespace Ixvalin.ComponentModel
         private GameObject _content;
 
         /// <summary>
+        /// The running load of the content
+        /// </summary>
+        private Coroutine _loading;
+
+        /// <summary>
         /// Gets a value indicating whether the recognition service is ready
         /// </summary>
         public bool Initialized
@@ -134,11 +139,23 @@ namespace Ixvalin.ComponentModel
         /// </summary>
         [EventCallback(ApplicationEvent.SearchResultSelected)]
         [EventCallback(ApplicationCommand.SwitchSearchResult)]
-        private IEnumerator OnSearchResultSelected(ImageSearchData search)
+        private void OnSearchResultSelected(ImageSearchData search)
         {
-            if (!CurrentTrackable)
+            StopLoading();
+            if (CurrentTrackable)
             {
-                yield break;
+                _loading = StartCoroutine(Load(search));
+            }
+        }
+
+        /// <summary>
+        /// Ends the running load and destroys the content, whether it has loaded or not.
+        /// </summary>
+        private void StopLoading()
+        {
+            if (_loading != null)
+            {
+                StopCoroutine(_loading);
             }
 
             if (_content)
@@ -147,6 +164,10 @@ namespace Ixvalin.ComponentModel
             }
 
             _content = null;
+        }
+
+        private IEnumerator Load(ImageSearchData search)
+        {
             TargetState = TargetState.Loading;
             EventDispatcher.QueueEvent(this, ApplicationEvent.CurrentImageChanged, search.image);
             yield return LoadContent(JObject.Parse(search.image.json));
@@ -163,16 +184,16 @@ namespace Ixvalin.ComponentModel
         }
 
         /// <summary>
-        /// Builds the content the json names: a video, an audio clip or a Unity scene (an asset bundle);
-        /// leaves _content empty when a download fails.
+        /// Builds the content the json names in _content: a video, an audio clip or a Unity scene (an asset
+        /// bundle); leaves _content empty when a download fails.
         /// </summary>
         private IEnumerator LoadContent(JObject json)
         {
             switch ((string)json["type"])
             {
                 case "video":
-                    var video = Instantiate(Resources.Load<GameObject>("Views/Video"));
-                    var player = video.GetComponent<VideoPlayerViewModel>();
+                    _content = Instantiate(Resources.Load<GameObject>("Views/Video"));
+                    var player = _content.GetComponent<VideoPlayerViewModel>();
                     player.Load((string)json["url"], (bool)json["autoplay"], (bool)json["loop"]);
                     if (json["key"] != null)
                     {
@@ -186,7 +207,6 @@ namespace Ixvalin.ComponentModel
                         yield return null;
                     }
 
-                    _content = video;
                     break;
                 case "audio":
                     AudioClip clip;
@@ -254,17 +274,19 @@ namespace Ixvalin.ComponentModel
         }
 
         [EventCallback(ApplicationCommand.ResumeCamera)]
+        [EventCallback(ApplicationEvent.Resumed)]
         private void OnResumeCamera()
         {
             CameraDevice.Instance.Start();
         }
 
         /// <summary>
-        /// Destroys the target with the content on it and scans again.
+        /// Ends the running load, destroys the target with the content on it and scans again.
         /// </summary>
         [EventCallback(ApplicationCommand.CloseTarget)]
         private void OnCloseTarget()
         {
+            StopLoading();
             if (CurrentTrackable)
             {
                 Destroy(CurrentTrackable);
