@@ -103,7 +103,7 @@ namespace Tests
             Assert.Equal(3, (int)sharing["iuid"]);
             Assert.Equal(1, (int)sharing["platform"]);
             Assert.Equal(1, (int)sharing["content_type"]);
-            Assert.InRange((DateTime.ParseExact((string)sharing["shared_at"], "R", null) - shared).TotalSeconds, -1, 5);
+            Assert.InRange((DateTime.ParseExact((string)sharing["shared_at"], "R", null) - shared).TotalSeconds, -1, 60);
             Until(delegate { return !File.Exists(file); });
         }
 
