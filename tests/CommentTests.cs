@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -47,13 +48,19 @@ namespace Tests
         [Fact]
         public void OpenShowsTheCommentsNewestFirstOverTheCover()
         {
+            // The server's UTC times read as the phone's local time, on the 24-hour clock.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
             Open("target-bridge");
             var view = root.GetComponentInChildren<Comments>();
             view.Open();
+            Until(delegate { return Rows().Length == 2; });
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
             Assert.False(CameraDevice.Instance.IsRunning);
             Until(delegate { return view.GetComponent<CanvasGroup>().alpha == 1; });
-            Until(delegate { return Rows().Length == 2; });
-            Assert.Equal(new[] { "Thanks, it was a sunny day. | 2017/03/02 11:40", "Lovely view from the bridge! | 2017/03/02 09:15" }, Rows());
+            Assert.Equal(new[] { "Thanks, it was a sunny day. | 2017/03/02 19:40", "Lovely view from the bridge! | 2017/03/02 17:15" }, Rows());
             Assert.Equal("2", Part<Text>("Count").text);
             Until(delegate { return Part<RawImage>("Cover").texture; });
             Assert.Equal(640, Part<RawImage>("Cover").texture.width);

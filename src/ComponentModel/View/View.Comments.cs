@@ -23,7 +23,7 @@ namespace Ixvalin.ComponentModel.View
         {
             // Context.Item is dereferenced directly, so it must be non-null whenever it changes.
             _text.text = Context.Item.content;
-            _date.text = Context.Item.date.ToString("yyyy/MM/dd hh:mm");
+            _date.text = Context.Item.date.ToLocalTime().ToString("yyyy/MM/dd HH:mm");
         }
     }
 
