@@ -167,9 +167,9 @@ namespace Tests
             Assert.Equal(new[]
             {
                 "SignInFailed: Username cannot be empty",
-                "SignInFailed: E-mail address cannot be empty",
+                "SignUpFailed: E-mail address cannot be empty",
                 "SignUpFailed: Passwords do not match",
-                "SignInFailed: E-mail address cannot be empty",
+                "ResetPasswordFailed: E-mail address cannot be empty",
             }, log.Where(delegate(string e) { return e.Contains(":"); }));
             Assert.DoesNotContain(log, delegate(string e) { return e.EndsWith("Begin"); });
         }

@@ -105,6 +105,7 @@ namespace Tests
             view.OpenRecoImageList();
             var rows = Part<LayoutGroup>("List/Group").GetComponentsInChildren<Album>();
             Until(delegate { return rows.All(delegate(Album a) { return a.transform.Find("Thumb").GetComponent<RawImage>().texture; }); });
+            view.OpenAlbumMenu();
             // A choice while another loads ends that load: only the last one's content is made.
             rows[1].Select();
             rows[0].Select();
@@ -115,7 +116,9 @@ namespace Tests
             Assert.False(rows[0].transform.Find("Selected").GetComponent<Image>().enabled);
             var thumb = tracked.ThumbTexture;
             Until(delegate { return tracked.ThumbTexture != thumb; });
+            Assert.False(thumb);
             Until(delegate { return reco.TargetState == TargetState.Loaded && CameraDevice.Instance.IsRunning; });
+            Assert.True(root.GetComponent<StandardInput>().enabled);
             Assert.IsType<AudioPlayerViewModel>(Assert.Single(Object.FindObjectsOfType<MediaPlayerViewModel>()));
 
             view.CloseTarget();
@@ -164,8 +167,11 @@ namespace Tests
             Recognise("target-bridge");
             Until(delegate { return tracked.ThumbTexture; });
             var trackable = reco.CurrentTrackable;
-            root.GetComponentInChildren<TargetTracked>().CloseTarget();
+            var view = root.GetComponentInChildren<TargetTracked>();
+            view.OpenAlbumMenu();
+            view.CloseTarget();
             Until(delegate { return reco.TargetState == TargetState.Destroyed && tracked.Searches == null; });
+            Assert.True(root.GetComponent<StandardInput>().enabled);
             Assert.False(trackable);
             Assert.Null(tracked.ThumbTexture);
             Assert.Null(tracked.CurrentSearch);

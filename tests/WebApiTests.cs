@@ -27,6 +27,11 @@ namespace Tests
                 Runner.Await(request);
                 Assert.IsType<PrivateAlbumData>(request.AlbumData);
             }
+            using (var request = new GetAlbum(3, Server.IssueToken(1, DateTime.UtcNow.AddDays(1))))
+            {
+                Runner.Await(request);
+                Assert.Equal("Invalid response", request.ErrorString);
+            }
             using (var request = new GetAlbum(99))
             {
                 Runner.Await(request);
@@ -45,6 +50,11 @@ namespace Tests
                 Runner.Await(request);
                 Assert.Equal("target-bridge", request.ImageData.vuid);
                 Assert.IsType<PrivateImageData>(request.ImageData);
+            }
+            using (var request = new GetImage(4, Server.IssueToken(1, DateTime.UtcNow.AddDays(1))))
+            {
+                Runner.Await(request);
+                Assert.Equal("Invalid response", request.ErrorString);
             }
             using (var request = new GetImage(1, Server.IssueToken(1, DateTime.UtcNow.AddDays(-1))))
             {

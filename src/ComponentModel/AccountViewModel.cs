@@ -111,19 +111,19 @@ namespace Ixvalin.ComponentModel
         {
             if (string.IsNullOrEmpty(credential["name"]))
             {
-                RaiseError(ApplicationError.SignInFailed, "Username cannot be empty");
+                RaiseError(ApplicationError.SignUpFailed, "Username cannot be empty");
                 yield break;
             }
 
             if (string.IsNullOrEmpty(credential["email"]))
             {
-                RaiseError(ApplicationError.SignInFailed, "E-mail address cannot be empty");
+                RaiseError(ApplicationError.SignUpFailed, "E-mail address cannot be empty");
                 yield break;
             }
 
             if (string.IsNullOrEmpty(credential["pwd"]))
             {
-                RaiseError(ApplicationError.SignInFailed, "Password cannot be empty");
+                RaiseError(ApplicationError.SignUpFailed, "Password cannot be empty");
                 yield break;
             }
 
@@ -165,7 +165,7 @@ namespace Ixvalin.ComponentModel
         {
             if (string.IsNullOrEmpty(email))
             {
-                RaiseError(ApplicationError.SignInFailed, "E-mail address cannot be empty");
+                RaiseError(ApplicationError.ResetPasswordFailed, "E-mail address cannot be empty");
                 yield break;
             }
 

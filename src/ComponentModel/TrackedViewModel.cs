@@ -428,6 +428,11 @@ namespace Ixvalin.ComponentModel
 
                 if (string.IsNullOrEmpty(www.error))
                 {
+                    if (ThumbTexture)
+                    {
+                        Destroy(ThumbTexture);
+                    }
+
                     ThumbTexture = www.texture;
                 }
                 else

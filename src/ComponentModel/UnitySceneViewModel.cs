@@ -87,13 +87,13 @@ namespace Ixvalin.ComponentModel
         {
             base.OnPausedInternal();
 
-            // Turn off all sounds
+            // Turn off all sounds when autoMute is set
             var audioSources = GetComponentsInChildren<AudioSource>();
             // GetComponentsInChildren without includeInactive skips inactive objects, so their
             // AudioSources are not muted here.
             foreach (var audioSource in audioSources)
             {
-                audioSource.mute = true;
+                audioSource.mute |= autoMute;
             }
 
             if (broadcast)

@@ -39,7 +39,7 @@ namespace Ixvalin.ComponentModel
         /// </summary>
         public bool Loaded
         {
-            // This is set only by Load, and it gates every playback call below.
+            // This is set by Load, cleared by Unload and Close, and it gates every playback call below.
             get;
             private set;
         }
@@ -198,6 +198,7 @@ namespace Ixvalin.ComponentModel
             // The player is stopped before its source is unloaded.
             GetComponent<MediaPlayerCtrl>().Stop();
             GetComponent<MediaPlayerCtrl>().UnLoad();
+            Loaded = false;
         }
 
         /// <summary>
@@ -221,6 +222,7 @@ namespace Ixvalin.ComponentModel
             }
 
             GetComponent<MediaPlayerCtrl>().UnLoad();
+            Loaded = false;
         }
 
         private void Update()

@@ -52,7 +52,7 @@ namespace Ixvalin.WebApi
                 }
                 Complete = true;
             }
-            catch (JsonException e)
+            catch (Exception e)
             {
                 Debug.LogException(e);
                 ErrorString = "Invalid response";

@@ -67,7 +67,7 @@ namespace Ixvalin.WebApi
 					}
 					Complete = true;
 				}
-				catch (JsonException e)
+				catch (Exception e)
 				{
 					Debug.LogException(e);
 					Debug.LogError(request.downloadHandler.text);
@@ -85,7 +85,7 @@ namespace Ixvalin.WebApi
 					// AlbumData, which stays null.
 					Complete = true;
 				}
-				catch (JsonException e)
+				catch (Exception e)
 				{
 					Debug.LogException(e);
 					Debug.LogError(request.downloadHandler.text);

@@ -73,7 +73,7 @@ namespace Ixvalin.WebApi
 					// it false with ErrorString set.
 					Complete = true;
 				}
-				catch (JsonException e)
+				catch (Exception e)
 				{
 					Debug.LogException(e);
 					Debug.LogError(request.downloadHandler.text);
@@ -91,7 +91,7 @@ namespace Ixvalin.WebApi
 					ErrorString = jtok["info"].Value<string>();
 					Complete = true;
 				}
-				catch (JsonException e)
+				catch (Exception e)
 				{
 					Debug.LogException(e);
 					Debug.LogError(request.downloadHandler.text);

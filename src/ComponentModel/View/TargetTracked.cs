@@ -155,10 +155,13 @@ namespace Ixvalin.ComponentModel.View {
                     // 加载增强内容
                 case TargetState.Loading:
                     // While augmented content loads, the list, album menu and panel are all
-                    // withdrawn, and the panel stops catching taps at once.
+                    // withdrawn, the panel stops catching taps at once and the scene's input returns.
                     FlexiTween.TweenAlignmentTo(_list, FlexiTween.HorizontalAlignment.LeftOnRight)
                              .SetDuration(hideDuration).SetEase(hideEase).StartWith(this);
                     _panel.blocksRaycasts = false;
+                    if (_input) {
+                        _input.enabled = true;
+                    }
                     var tween = (FlexiTween.Tweenable)FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
                                 (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
                                         .SetDuration(hideDuration).SetEase(hideEase);
@@ -426,6 +429,9 @@ namespace Ixvalin.ComponentModel.View {
         protected override void OnHide(float duration, EaseType easeType) {
             base.OnHide(duration, easeType);
             _panel.blocksRaycasts = false;
+            if (_input) {
+                _input.enabled = true;
+            }
             // Alpha is zeroed directly rather than tweened, so the album panel disappears at once
             // while every other part slides out.
             _panel.alpha = 0;

@@ -25,10 +25,12 @@ namespace Ixvalin.ComponentModel.View {
 
         [PropertyChangedCallback("ChromaKey")]
         private void OnChromaKeyChanged() {
-            // Threshold and slope write into whatever material is current, so they reach the
-            // keying shader only after this has replaced it.
+            // The new material starts from the shader's defaults, so the current threshold and
+            // slope are written into it again.
             _player.material = new Material(_shader);
             _player.material.SetColor("_keyingColor", Context.ChromaKey);
+            OnThresholdChanged();
+            OnSlopeChanged();
         }
 
         [PropertyChangedCallback("Threshold")]

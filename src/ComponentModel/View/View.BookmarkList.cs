@@ -36,6 +36,7 @@ namespace Ixvalin.ComponentModel.View
         #endregion
 
         private GameObject   _placeholder;
+        private INotifyCollectionChanged _bookmarks;
 
         /// <summary>
         /// The list closes only when a swipe to the right ends inside the boundary. Any other swipe
@@ -87,6 +88,9 @@ namespace Ixvalin.ComponentModel.View
             foreach (Transform child in _list.transform)
                 Destroy(child.gameObject);
 
+            if (_bookmarks != null)
+                _bookmarks.CollectionChanged -= BookmarksOnCollectionChanged;
+            _bookmarks = Context.Bookmarks;
             if (Context.Bookmarks != null)
             {
                 // The handler keeps the rows in step with later adds and removals without
@@ -162,8 +166,9 @@ namespace Ixvalin.ComponentModel.View
                     foreach (Transform child in _list.transform)
                     {
                         // A row is removed when its Bookmark is one of the removed items, as
-                        // matched by Contains.
-                        if (args.OldItems.Contains(child.GetComponent<BookmarkViewModel>().Bookmark))
+                        // matched by Contains; the placeholder has no Bookmark.
+                        var row = child.GetComponent<BookmarkViewModel>();
+                        if (row && args.OldItems.Contains(row.Bookmark))
                             Destroy(child.gameObject);
                     }
                     if (Context.Bookmarks.Count == 0) {
