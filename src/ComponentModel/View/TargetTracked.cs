@@ -123,11 +123,11 @@ namespace Ixvalin.ComponentModel.View {
                         StopAllCoroutines();
 
                         var tween = FlexiTween.TweenAlignmentTo(_header, FlexiTween.VerticalAlignment.TopOnTop)
-                            .SetDuration(showDuration).SetEase(showEase);
-                        var tween1 = FlexiTween.TweenAlignmentTo(_subHeader, FlexiTween.VerticalAlignment.BottomOnTop)
+                            .SetDuration(showDuration).SetEase(showEase) *
+                                    FlexiTween.TweenAlignmentTo(_subHeader, FlexiTween.VerticalAlignment.BottomOnTop)
                             .SetDuration(hideDuration).SetEase(hideEase);
                         //画面入场渐入动画
-                        ((FlexiTween.Tweenable)tween * (FlexiTween.Tweenable)tween1).StartWith(this);
+                        tween.StartWith(this);
                     }
                     break;
                     //失去追踪状态
@@ -162,8 +162,8 @@ namespace Ixvalin.ComponentModel.View {
                     if (_input) {
                         _input.enabled = true;
                     }
-                    var tween = (FlexiTween.Tweenable)FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
-                                (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
+                    var tween = FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
+                                FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
                                         .SetDuration(hideDuration).SetEase(hideEase);
                     //画面退场渐出动画
                     tween.StartWith(this);
@@ -172,12 +172,11 @@ namespace Ixvalin.ComponentModel.View {
                 case TargetState.Loaded:
                     StopAllCoroutines();
 
-                    var tween1 = FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.TopOnTop)
-                        .SetDuration(showDuration).SetEase(showEase);
-                    var tween2 = FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.BottomOnBottom)
-                        .SetDuration(showDuration).SetEase(showEase);
                     //画面入场渐入动画
-                    ((FlexiTween.Tweenable)tween1 * (FlexiTween.Tweenable)tween2).StartWith(this);
+                    (FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.TopOnTop)
+                        .SetDuration(showDuration).SetEase(showEase) *
+                     FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.BottomOnBottom)
+                        .SetDuration(showDuration).SetEase(showEase)).StartWith(this);
                     break;
             }
         }
@@ -267,11 +266,10 @@ namespace Ixvalin.ComponentModel.View {
                 // If the resource fails to load, no albums are created, but the hint below still
                 // follows the length of Searches.
                 if (_prefab) { 
-                    foreach (var bookmark in Context.Searches) {
-                        var bookmarkObject = Instantiate(_prefab);
-                        bookmarkObject.transform.SetParent(group, false);
-                        var bookmarkViewModel = bookmarkObject.GetComponent<AlbumViewModel>();
-                        bookmarkViewModel.Search = bookmark;
+                    foreach (var search in Context.Searches) {
+                        var albumObject = Instantiate(_prefab);
+                        albumObject.transform.SetParent(group, false);
+                        albumObject.GetComponent<AlbumViewModel>().Search = search;
                     }
                 }
                 var albums = _group.GetComponentsInChildren<AlbumViewModel>();
@@ -353,8 +351,8 @@ namespace Ixvalin.ComponentModel.View {
             // Raycasts are blocked before the fade-in starts, so the panel catches taps at once.
             _panel.blocksRaycasts = true;
 
-            var tween = (FlexiTween.Tweenable)FlexiTween.TweenAlphaTo(_panel, 1).SetDuration(showDuration).SetEase(showEase) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.BottomOnBottom)
+            var tween = FlexiTween.TweenAlphaTo(_panel, 1).SetDuration(showDuration).SetEase(showEase) *
+                        FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.BottomOnBottom)
                                 .SetDuration(showDuration).SetEase(showEase);
             //画面入场渐入动画
             tween.StartWith(this);
@@ -370,8 +368,8 @@ namespace Ixvalin.ComponentModel.View {
             // Raycasts are released immediately, so taps pass through during the fade-out.
             _panel.blocksRaycasts = false;
 
-            var tween = (FlexiTween.Tweenable)FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
+            var tween = FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
+                        FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
                                 .SetDuration(hideDuration).SetEase(hideEase);
             //画面退场渐出动画
             tween.StartWith(this);
@@ -404,23 +402,23 @@ namespace Ixvalin.ComponentModel.View {
             // Outside preview the sub-header is pushed off the top. The reset menu and footer come
             // in only once the target has Loaded, otherwise they are kept off screen.
             if (!Context.IsPreview) {
-                tween *= (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_subHeader, FlexiTween.VerticalAlignment.BottomOnTop)
+                tween *= FlexiTween.TweenAlignmentTo(_subHeader, FlexiTween.VerticalAlignment.BottomOnTop)
                     .SetDuration(duration).SetEase(easeType);
             }
 
             //如果处于加载结束状态 
             if (Context.TargetState == TargetState.Loaded) {
                 tween *= 
-                    (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.TopOnTop)
+                    FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.TopOnTop)
                         .SetDuration(duration).SetEase(easeType) *
-                    (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.BottomOnBottom)
+                    FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.BottomOnBottom)
                         .SetDuration(duration).SetEase(easeType);
             }
             else {
                 tween *= 
-                    (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.TopOnBottom)
+                    FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.TopOnBottom)
                         .SetDuration(duration).SetEase(easeType) *
-                    (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.BottomOnTop)
+                    FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.BottomOnTop)
                         .SetDuration(duration).SetEase(easeType);
             }
             tween.StartWith(this);
@@ -435,15 +433,15 @@ namespace Ixvalin.ComponentModel.View {
             // Alpha is zeroed directly rather than tweened, so the album panel disappears at once
             // while every other part slides out.
             _panel.alpha = 0;
-            var tween = (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_header, FlexiTween.VerticalAlignment.BottomOnTop)
+            var tween = FlexiTween.TweenAlignmentTo(_header, FlexiTween.VerticalAlignment.BottomOnTop)
                         .SetDuration(duration).SetEase(easeType) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.TopOnBottom)
+                        FlexiTween.TweenAlignmentTo(_footer, FlexiTween.VerticalAlignment.TopOnBottom)
                         .SetDuration(duration).SetEase(easeType) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.BottomOnTop)
+                        FlexiTween.TweenAlignmentTo(_resetMenu, FlexiTween.VerticalAlignment.BottomOnTop)
                         .SetDuration(duration).SetEase(easeType) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
+                        FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
                         .SetDuration(duration).SetEase(easeType) *
-                        (FlexiTween.Tweenable)FlexiTween.TweenAlignmentTo(_list, FlexiTween.HorizontalAlignment.LeftOnRight)
+                        FlexiTween.TweenAlignmentTo(_list, FlexiTween.HorizontalAlignment.LeftOnRight)
                                   .SetDuration(duration).SetEase(easeType);
             //画面退场渐出动画
             tween.StartWith(this);
