@@ -336,13 +336,13 @@ namespace Ixvalin.ComponentModel
                 // The record layout must stay in step with SendAnalytics, which reads each record
                 // as an Int32 followed by three strings. I/O errors are logged and the sharing is
                 // dropped.
-                using (var stream = new BinaryWriter(File.Open(path, FileMode.Append, FileAccess.Write)))
+                using (var writer = new BinaryWriter(File.Open(path, FileMode.Append, FileAccess.Write)))
                 {
-                    stream.Write(_image.iuid);
-                    stream.Write(items[0]);
-                    stream.Write(items[1]);
+                    writer.Write(_image.iuid);
+                    writer.Write(items[0]);
+                    writer.Write(items[1]);
                     // "R" gives the RFC 1123 pattern, which labels the time GMT without converting it.
-                    stream.Write(DateTime.UtcNow.ToString("R"));
+                    writer.Write(DateTime.UtcNow.ToString("R"));
                 }
             }
             catch (Exception ex)
@@ -395,13 +395,13 @@ namespace Ixvalin.ComponentModel
                     {
                         int id = reader.ReadInt32();
                         string platformName = reader.ReadString();
-                        string contentTye = reader.ReadString();
+                        string contentType = reader.ReadString();
                         string time = reader.ReadString();
 
                         // Any platform other than "wechat" maps to 2, and any content type other
                         // than "image" maps to 2.
                         int platformCode = platformName == "wechat" ? 1 : 2;
-                        int contentCode = contentTye == "image" ? 1 : 2;
+                        int contentCode = contentType == "image" ? 1 : 2;
 
                         array.Add(new JObject(
                             new JProperty("iuid", id),

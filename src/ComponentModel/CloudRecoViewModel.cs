@@ -198,7 +198,7 @@ namespace Ixvalin.ComponentModel
                     if (json["key"] != null)
                     {
                         var key = json["key"].ToObject<float[]>();
-                        player.SetSubstraction(new Color(key[0], key[1], key[2], key[3]), (float)json["threshold"], (float)json["slope"]);
+                        player.SetSubtraction(new Color(key[0], key[1], key[2], key[3]), (float)json["threshold"], (float)json["slope"]);
                     }
 
                     // Loaded once the video's first frame is there.

@@ -238,12 +238,12 @@ namespace Ixvalin.ComponentModel
         }
 
         /// <summary>
-        /// Set the parameters of substraction
+        /// Set the parameters of subtraction
         /// </summary>
         /// <param name="chromaKey">The color of chroma key</param>
         /// <param name="threshold">The threshold of chroma key</param>
         /// <param name="slope">The slope of chroma key</param>
-        public void SetSubstraction(Color chromaKey, float threshold, float slope)
+        public void SetSubtraction(Color chromaKey, float threshold, float slope)
         {
             // Each setter raises its own change, in this order.
             ChromaKey = chromaKey;

@@ -158,7 +158,7 @@ namespace Ixvalin.ComponentModel.View
                     }
 
                     // The placeholder is removed as soon as at least one bookmark has been added.
-                    if (Context.Bookmarks.Count > 0 && (bool)_placeholder) {
+                    if (Context.Bookmarks.Count > 0 && _placeholder) {
                         Destroy(_placeholder);
                     }
                     return;

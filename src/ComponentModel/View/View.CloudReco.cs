@@ -29,7 +29,7 @@ namespace Ixvalin.ComponentModel.View
             {
                 case TargetState.Loading:
                     // Only one indicator exists at a time. A repeated Loading is ignored until
-                    // HideInicator destroys it.
+                    // HideIndicator destroys it.
                     if (_loading)
                         yield break;
                     
@@ -69,10 +69,10 @@ namespace Ixvalin.ComponentModel.View
                     break;
                 case TargetState.Loaded:
                 case TargetState.Destroyed:
-                    HideInicator();
+                    HideIndicator();
                     break;
                 case TargetState.Error:
-                    HideInicator();
+                    HideIndicator();
                     break;
             }
         }
@@ -102,7 +102,7 @@ namespace Ixvalin.ComponentModel.View
                 _particles.SetActive(Context.Initialized);
         }
 
-        private void HideInicator()
+        private void HideIndicator()
         {
             if (_loading)
             {
