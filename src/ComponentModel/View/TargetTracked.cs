@@ -154,19 +154,11 @@ namespace Ixvalin.ComponentModel.View {
             switch (Context.TargetState) {
                     // 加载增强内容
                 case TargetState.Loading:
-                    // While augmented content loads, the list, album menu and panel are all
-                    // withdrawn, the panel stops catching taps at once and the scene's input returns.
+                    // While augmented content loads, the list is withdrawn and the album menu closes:
+                    // the panel stops catching taps at once and the scene's input returns.
                     FlexiTween.TweenAlignmentTo(_list, FlexiTween.HorizontalAlignment.LeftOnRight)
                              .SetDuration(hideDuration).SetEase(hideEase).StartWith(this);
-                    _panel.blocksRaycasts = false;
-                    if (_input) {
-                        _input.enabled = true;
-                    }
-                    var tween = FlexiTween.TweenAlphaTo(_panel, 0).SetDuration(hideDuration).SetEase(hideEase) *
-                                FlexiTween.TweenAlignmentTo(_menu, FlexiTween.VerticalAlignment.TopOnBottom)
-                                        .SetDuration(hideDuration).SetEase(hideEase);
-                    //画面退场渐出动画
-                    tween.StartWith(this);
+                    CloseAlbumMenu();
                     break;
                     //已加载
                 case TargetState.Loaded:
