@@ -3,7 +3,6 @@ using Ixvalin.WebApi;
 using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 
 namespace Ixvalin.WebApi
 {
